@@ -228,8 +228,6 @@ namespace HistoryData
         public override void reload()
         {
             resetLists(true);
-            // AllItems is replaced with a new empty list before the children reload.
-            AllItems = new List<Item>();
             foreach (Importer importer in importers)
             {
                 importer.reload();

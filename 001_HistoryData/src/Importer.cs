@@ -138,7 +138,7 @@ namespace HistoryData
             {
                 if (Information.YearCreation != null && Information.YearCreation.Trim() != "")
                 {
-                    BigDateTime cratorOffset = new BigDateTime(Information.YearCreation, BigDateTime.CalenderType.CalenderB, BigDateTime.ReliabilityCategory.Exact);
+                    BigDateTime cratorOffset = new BigDateTime(Information.YearCreation, BigDateTime.CalenderType.BeforeChrist, BigDateTime.ReliabilityCategory.Exact);
                     if (Config.Instance.OffsetCreationData == null)
                     {
                         Config.Instance.setOffsetCreationData(Information.YearCreation, ResourceForDisplayShort);
@@ -153,7 +153,7 @@ namespace HistoryData
                 }
                 if (Information.YearReturn != null && Information.YearReturn.Trim() != "")
                 {
-                    BigDateTime returnOffset = new BigDateTime(Information.YearReturn, BigDateTime.CalenderType.CalenderC, BigDateTime.ReliabilityCategory.Exact);
+                    BigDateTime returnOffset = new BigDateTime(Information.YearReturn, BigDateTime.CalenderType.AfterChrist, BigDateTime.ReliabilityCategory.Exact);
                     if (Config.Instance.OffsetSecondComingData == null)
                     {
                         Config.Instance.setOffsetSecondComingData(Information.YearReturn, ResourceForDisplayShort);

@@ -96,17 +96,17 @@ namespace HistoryData
                 // otherwise.
                 if (i.ChartStartSecondsCalenderC < start.SecondsInCalenderC)
                 {
-                    start = new BigDateTime(i.ChartStartSecondsCalenderC, BigDateTime.CalenderType.CalenderChrist, BigDateTime.ReliabilityCategory.EXACT);
+                    start = new BigDateTime(i.ChartStartSecondsCalenderC, BigDateTime.CalenderType.AfterChrist, BigDateTime.ReliabilityCategory.Exact);
                 }
                 if (!i.HaveChartEnd && i.ChartStartSecondsCalenderC > end.SecondsPeriodEndInCalenderC)
                 {
-                    end = new BigDateTime(i.ChartStartSecondsCalenderC, BigDateTime.CalenderType.CalenderChrist, BigDateTime.ReliabilityCategory.EXACT);
+                    end = new BigDateTime(i.ChartStartSecondsCalenderC, BigDateTime.CalenderType.AfterChrist, BigDateTime.ReliabilityCategory.Exact);
                 }
                 // The chart end is already a period end, while the end's current value is compared
                 // by its period end.
                 if (i.HaveChartEnd && i.ChartEndSecondsCalenderC > end.SecondsPeriodEndInCalenderC)
                 {
-                    end = new BigDateTime(i.ChartEndSecondsCalenderC, BigDateTime.CalenderType.CalenderChrist, BigDateTime.ReliabilityCategory.EXACT);
+                    end = new BigDateTime(i.ChartEndSecondsCalenderC, BigDateTime.CalenderType.AfterChrist, BigDateTime.ReliabilityCategory.Exact);
                 }   
             }
             else
@@ -116,15 +116,15 @@ namespace HistoryData
                 // pass isOk.
                 if(i.Start.SecondsInCalenderC<start.SecondsInCalenderC)
                 {
-                    start = new BigDateTime(i.Start.SecondsInCalenderC,BigDateTime.CalenderType.CalenderChrist,BigDateTime.ReliabilityCategory.EXACT);
+                    start = new BigDateTime(i.Start.SecondsInCalenderC,BigDateTime.CalenderType.AfterChrist,BigDateTime.ReliabilityCategory.Exact);
                 }
                 if(i.End==null && i.Start.SecondsInCalenderC>end.SecondsPeriodEndInCalenderC)
                 {
-                    end = new BigDateTime(i.Start.SecondsInCalenderC,BigDateTime.CalenderType.CalenderChrist,BigDateTime.ReliabilityCategory.EXACT);
+                    end = new BigDateTime(i.Start.SecondsInCalenderC,BigDateTime.CalenderType.AfterChrist,BigDateTime.ReliabilityCategory.Exact);
                 }             
                 if(i.End!=null && i.End.SecondsPeriodEndInCalenderC>end.SecondsPeriodEndInCalenderC)
                 {
-                    end = new BigDateTime(i.End.SecondsPeriodEndInCalenderC,BigDateTime.CalenderType.CalenderChrist,BigDateTime.ReliabilityCategory.EXACT);
+                    end = new BigDateTime(i.End.SecondsPeriodEndInCalenderC,BigDateTime.CalenderType.AfterChrist,BigDateTime.ReliabilityCategory.Exact);
                 }
             }   
 

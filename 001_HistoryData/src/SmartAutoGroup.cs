@@ -170,7 +170,7 @@ namespace HistoryData {
                 sec = sec - sec % TimeSpanWidthSeconds + TimeSpanWidthSeconds / 2;
                 sec = -sec;
             }
-            return new BigDateTime(sec, BigDateTime.CalenderType.timestamp);
+            return new BigDateTime(sec, BigDateTime.CalenderType.AfterChrist);
         }
 
         /// <summary>

@@ -119,8 +119,8 @@ namespace HistoryData
 				minS = timeMin.SecondsInCalenderC;
 			}
 
-			zoomEnd = new BigDateTime(maxS, BigDateTime.CalenderType.CE, BigDateTime.ReliabilityCategory.D);
-			zoomStart = new BigDateTime(minS, BigDateTime.CalenderType.CE, BigDateTime.ReliabilityCategory.D);
+			zoomEnd = new BigDateTime(maxS, BigDateTime.CalenderType.AfterChrist, BigDateTime.ReliabilityCategory.Exact);
+			zoomStart = new BigDateTime(minS, BigDateTime.CalenderType.AfterChrist, BigDateTime.ReliabilityCategory.Exact);
 			// An empty message means no limit was reached, so the new span text is returned
 			// instead.
 			if (msg == "")
@@ -191,8 +191,8 @@ namespace HistoryData
 				}
 			}
 
-			zoomEnd = new BigDateTime(maxS, BigDateTime.CalenderType.CE, BigDateTime.ReliabilityCategory.D);
-			zoomStart = new BigDateTime(minS, BigDateTime.CalenderType.CE, BigDateTime.ReliabilityCategory.D);
+			zoomEnd = new BigDateTime(maxS, BigDateTime.CalenderType.AfterChrist, BigDateTime.ReliabilityCategory.Exact);
+			zoomStart = new BigDateTime(minS, BigDateTime.CalenderType.AfterChrist, BigDateTime.ReliabilityCategory.Exact);
 			msg = HEConvert.MakeTimeSpanText(this.zoomStart, this.zoomEnd, true, true, false);
 
 			return msg;
@@ -212,10 +212,10 @@ namespace HistoryData
 
 			// The limits are rebuilt as CE dates with category D, so the comparisons below use the
 			// same calendar as the zoom window.
-			hStart = new BigDateTime(hStart.SecondsInCalenderC, BigDateTime.CalenderType.CE, BigDateTime.ReliabilityCategory.D);
-			hEnd = new BigDateTime(hEnd.SecondsPeriodEndInCalenderC, BigDateTime.CalenderType.CE, BigDateTime.ReliabilityCategory.D);
-			BigDateTime minHistoryEnd = new BigDateTime(hStart.SecondsInCalenderC + MinTimeSpan, BigDateTime.CalenderType.CE, BigDateTime.ReliabilityCategory.D);
-			BigDateTime maxHistoryEnd = new BigDateTime(hEnd.SecondsPeriodEndInCalenderC - MinTimeSpan, BigDateTime.CalenderType.CE, BigDateTime.ReliabilityCategory.D);
+			hStart = new BigDateTime(hStart.SecondsInCalenderC, BigDateTime.CalenderType.AfterChrist, BigDateTime.ReliabilityCategory.Exact);
+			hEnd = new BigDateTime(hEnd.SecondsPeriodEndInCalenderC, BigDateTime.CalenderType.AfterChrist, BigDateTime.ReliabilityCategory.Exact);
+			BigDateTime minHistoryEnd = new BigDateTime(hStart.SecondsInCalenderC + MinTimeSpan, BigDateTime.CalenderType.AfterChrist, BigDateTime.ReliabilityCategory.Exact);
+			BigDateTime maxHistoryEnd = new BigDateTime(hEnd.SecondsPeriodEndInCalenderC - MinTimeSpan, BigDateTime.CalenderType.AfterChrist, BigDateTime.ReliabilityCategory.Exact);
 
 			if (timeFrom > maxHistoryEnd)
 			{
@@ -235,7 +235,7 @@ namespace HistoryData
 			}
 			if (timeTo.SecondsInCalenderC - timeFrom.SecondsInCalenderC < MinTimeSpan)
 			{
-				timeTo = new BigDateTime(timeFrom.SecondsInCalenderC + MinTimeSpan, BigDateTime.CalenderType.CE, BigDateTime.ReliabilityCategory.D);
+				timeTo = new BigDateTime(timeFrom.SecondsInCalenderC + MinTimeSpan, BigDateTime.CalenderType.AfterChrist, BigDateTime.ReliabilityCategory.Exact);
 			}
 
 			zoomEnd = timeTo;

@@ -257,7 +257,7 @@ namespace HistoryData
 		/// Reads consecutive Item elements and stops at the first element with another name. A
 		/// failed item is logged and left out.
 		/// </summary>
-		public static IList<Item> readItemsfromXml(XmlReader reader, ItemMetaInformation imi, logHandler logHandler)
+		public static IList<Item> readItemsfromXml(XmlReader reader, ItemMetaInformation imi, logHandler logHandler = null)
 		{
 			IList<Item> items = new List<Item>();
 
@@ -278,6 +278,11 @@ namespace HistoryData
 					HEXml.moveToElement(reader, "Start");
 					i.Start = HEXml.readElementBigDateTime(reader, "Start");
 					i.End = HEXml.readElementBigDateTime(reader, "End");
+					// An empty End, as an event is saved, leaves the reader on End.
+					if (reader.Name == "End" && reader.IsEmptyElement)
+					{
+						HEXml.moveToNextElement(reader);
+					}
 					if (reader.Name == "ChartStart")
 					{
 						i.DetailedChartStart = HEXml.readElementBigDateTime(reader, "ChartStart");
@@ -326,6 +331,7 @@ namespace HistoryData
 					{
 						logHandler(Config.Instance.Translator.translate("LineSkipped", "Zeile verworfen") + ": " + Config.Instance.Translator.translate("Name") + ": " + i.Name + ", " + Config.Instance.Translator.translate("Start") + ": " + i.Start + ", " + Config.Instance.Translator.translate("End", "Ende") + ": " + i.End);
 					}
+					HEXml.moveToElement(reader, "Item");
 				}
 			}
 

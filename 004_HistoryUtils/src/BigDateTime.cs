@@ -627,7 +627,7 @@ namespace HistoryUtils {
                 } else if (dateParts.Length == 2) {
                     day = -1;
                     month = HEConvert.ConvertToInt(dateParts[0], -1);
-                    year = HEConvert.ConvertToInt(dateParts[1], -1);
+                    year = HEConvert.ConvertToLong(dateParts[1], -1);
                 } else {
                     day = -1;
                     month = -1;
@@ -1527,7 +1527,7 @@ namespace HistoryUtils {
             }
             long yearOld = year;
             year++;
-            if (year < 0) {
+            if (year <= 0) {
                 // C# remainder takes the dividend's sign, so this rounds toward zero, i.e. forward
                 // in time. With k = 10, -16 + 1 = -15 becomes -10.
                 year -= year % scaleUnit;

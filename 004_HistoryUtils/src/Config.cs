@@ -411,7 +411,8 @@ namespace HistoryUtils
 	
 			
 			BigDateTime.CalenderType ct = BigDateTime.CalenderType.AfterChrist;
-			Enum.TryParse(c, out ct);
+			if(!Enum.TryParse(c, out ct))
+				ct = BigDateTime.CalenderType.AfterChrist;
 	
 
 			return new BigDateTime(d,ct,BigDateTime.ReliabilityCategory.Exact);

@@ -15,7 +15,10 @@ namespace HistoryUtils
                 moveToElement(reader, "Calender");
                 string calender = reader.ReadElementContentAsString();
                 BigDateTime.CalenderType CT = BigDateTime.CalenderType.AfterChrist;
-                Enum.TryParse<BigDateTime.CalenderType>(calender, out CT);
+                if (!Enum.TryParse<BigDateTime.CalenderType>(calender, out CT))
+                {
+                    CT = BigDateTime.CalenderType.AfterChrist;
+                }
                 moveToElement(reader, "Reliability");
                 string rel = reader.ReadElementContentAsString();
                 BigDateTime.ReliabilityCategory REL = BigDateTime.ReliabilityCategory.Exact;
