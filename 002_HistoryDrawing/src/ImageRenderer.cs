@@ -9,7 +9,7 @@ namespace HistoryDrawing
     {
         #region member fields
         PictureBox pictureBox;
-        Panel parentPanel;
+        System.Windows.Forms.Panel parentPanel;
         HScrollBar hScrollBar;
         VScrollBar vScrollBar;
         #endregion
@@ -40,7 +40,7 @@ namespace HistoryDrawing
             RendererDrawingManager = dM;
             Background = Color.White;
             pictureBox = pB;
-            parentPanel = pictureBox.Parent as Panel;
+            parentPanel = pictureBox.Parent as System.Windows.Forms.Panel;
             if (parentPanel != null) {
                 hScrollBar = new HScrollBar();
                 hScrollBar.Scroll += hScrollBar_Scroll;

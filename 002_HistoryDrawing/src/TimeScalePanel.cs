@@ -67,7 +67,7 @@ namespace HistoryDrawing
             base.prepareDrawing();
 
             ScaleUnit = 1;
-            ScaleMode = TimeDisplayMode.Min;
+            ScaleMode = TimeDisplayMode.Minutes;
 
             long drawEndSeconds = DrawingManager.End.SecondsPeriodEndInCalenderC;
             long drawStartSeconds = DrawingManager.Start.SecondsInCalenderC;
@@ -106,19 +106,19 @@ namespace HistoryDrawing
         /// </summary>
         private long getOneStepInSeconds()
         {
-            if (ScaleMode == TimeDisplayMode.Min)
+            if (ScaleMode == TimeDisplayMode.Minutes)
             {
                 return ScaleUnit * 60;
             }
-            else if (ScaleMode == TimeDisplayMode.Day)
+            else if (ScaleMode == TimeDisplayMode.Days)
             {
                 return ScaleUnit * BigDateTime.SecondsPerDay;
             }
-            else if (ScaleMode == TimeDisplayMode.Month)
+            else if (ScaleMode == TimeDisplayMode.Months)
             {
                 return ScaleUnit * BigDateTime.SecondsPerDay * 30;
             }
-            else // ScaleMode == TimeDisplayMode.Year
+            else // ScaleMode == TimeDisplayMode.Years
             {
                 return ScaleUnit * BigDateTime.SecondsPerYear;
             }
@@ -132,7 +132,7 @@ namespace HistoryDrawing
         /// </summary>
         private long getNextScaleUnit(long scaleunit)
         {
-            if (ScaleMode == TimeDisplayMode.Min)
+            if (ScaleMode == TimeDisplayMode.Minutes)
             {
                 if (scaleunit == 1)
                 {
@@ -176,12 +176,12 @@ namespace HistoryDrawing
                 }
                 else
                 {
-                    ScaleMode = TimeDisplayMode.Day;
+                    ScaleMode = TimeDisplayMode.Days;
                     return 1;
                 }
             }
 
-            else if (ScaleMode == TimeDisplayMode.Day)
+            else if (ScaleMode == TimeDisplayMode.Days)
             {
                 if (scaleunit == 1)
                 {
@@ -201,11 +201,11 @@ namespace HistoryDrawing
                 }
                 else
                 {
-                    ScaleMode = TimeDisplayMode.Month;
+                    ScaleMode = TimeDisplayMode.Months;
                     return 1;
                 }
             }
-            else if (ScaleMode == TimeDisplayMode.Month)
+            else if (ScaleMode == TimeDisplayMode.Months)
             {
                 if (scaleunit == 1)
                 {
@@ -219,7 +219,7 @@ namespace HistoryDrawing
                 {
                     return 6;
                 }
-                ScaleMode = TimeDisplayMode.Year;
+                ScaleMode = TimeDisplayMode.Years;
                 return 1;
             }
             // Years above 5 recurse on a tenth of the unit, so 10 becomes 20, 20 becomes 50, and
@@ -271,7 +271,7 @@ namespace HistoryDrawing
 
             long secondsNow = BigDateTime.Now.SecondsInCalenderC;
 
-            BigDateTime time = new BigDateTime(seconds, BigDateTime.CalenderType.CHRISTIAN);
+            BigDateTime time = new BigDateTime(seconds, BigDateTime.CalenderType.AfterChrist);
 
 
             int y1 = Y + Height - 2 * DrawingManager.RowHeight + BorderWithBase/2;  //add halve margine  cf Y + Height - h
@@ -452,7 +452,7 @@ namespace HistoryDrawing
         /// </summary>
         private BigDateTime getFirstStep(BigDateTime time)
         {
-            if (ScaleMode == TimeDisplayMode.Min || ScaleMode == TimeDisplayMode.Day)
+            if (ScaleMode == TimeDisplayMode.Minutes || ScaleMode == TimeDisplayMode.Days)
             {
                 long step = getOneStepInSeconds();
                 long secondsTemp = time.SecondsInCalenderC;
@@ -472,18 +472,18 @@ namespace HistoryDrawing
                     // multiple stays. With a step of 60, both 61 and 120 give 120.
                     secondsTemp -= ((secondsTemp - 1) % step) - step + 1;
                 }
-                return new BigDateTime(secondsTemp, BigDateTime.CalenderType.CHRISTIAN);
+                return new BigDateTime(secondsTemp, BigDateTime.CalenderType.AfterChrist);
             }
-            else if (ScaleMode == TimeDisplayMode.Month)
+            else if (ScaleMode == TimeDisplayMode.Months)
             {
-                time = new BigDateTime(time.SecondsInCalenderC - 1, BigDateTime.CalenderType.CHRISTIAN);
+                time = new BigDateTime(time.SecondsInCalenderC - 1, BigDateTime.CalenderType.AfterChrist);
                 time = time.getNextStartOfMonth((int)ScaleUnit);
 
                 return time;
             }
-            else // ScaleMode == TimeDisplayMode.Year
+            else // ScaleMode == TimeDisplayMode.Years
             {
-                time = new BigDateTime(time.SecondsInCalenderC - 1, BigDateTime.CalenderType.CHRISTIAN);
+                time = new BigDateTime(time.SecondsInCalenderC - 1, BigDateTime.CalenderType.AfterChrist);
                 time = time.getNextStartOfYear(ScaleUnit);
 
                 return time;
@@ -492,18 +492,18 @@ namespace HistoryDrawing
 
         private BigDateTime getNextStep(BigDateTime time)
         {
-            if (ScaleMode == TimeDisplayMode.Min || ScaleMode == TimeDisplayMode.Day)
+            if (ScaleMode == TimeDisplayMode.Minutes || ScaleMode == TimeDisplayMode.Days)
             {
                 long step = getOneStepInSeconds();
                 long secondsTemp = time.SecondsInCalenderC;
-                return new BigDateTime(secondsTemp + step, BigDateTime.CalenderType.CHRISTIAN);
+                return new BigDateTime(secondsTemp + step, BigDateTime.CalenderType.AfterChrist);
             }
-            else if (ScaleMode == TimeDisplayMode.Month)
+            else if (ScaleMode == TimeDisplayMode.Months)
             {
                 time = time.getNextStartOfMonth((int)ScaleUnit);
                 return time;
             }
-            else // ScaleMode == TimeDisplayMode.Year
+            else // ScaleMode == TimeDisplayMode.Years
             {
                 time = time.getNextStartOfYear(ScaleUnit);
                 return time;
