@@ -1,0 +1,16 @@
+#!/usr/bin/env bash
+# Starts HistoryExplorer, building it first when needed: ./run.sh [data file or folder]
+set -euo pipefail
+root="$(cd "$(dirname "$0")" && pwd)"
+exe="$root/000_HistoryExplorer/bin/Release/net48/HistoryExplorer.exe"
+if [ ! -f "$exe" ] || [ -n "$(find "$root" -name '*.cs' -newer "$exe" -not -path '*/obj/*' | head -1)" ]; then
+  dotnet build "$root/HistoryExplorer.sln" -c Release -nologo -v q
+fi
+args=()
+for a in "$@"; do args+=("$(realpath "$a")"); done
+export MONO_IOMAP=all
+if [ -z "${DISPLAY:-}" ]; then
+  xvfb-run -a mono "$exe" "${args[@]}"
+else
+  mono "$exe" "${args[@]}"
+fi
