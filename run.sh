@@ -1,5 +1,7 @@
 #!/usr/bin/env bash
 # Starts HistoryExplorer, building it first when needed: ./run.sh [data file or folder]
+# The download server stand-in serves stubs/UpdateServer/site on 127.0.0.1:8642 (App.config)
+# while the program runs.
 set -euo pipefail
 root="$(cd "$(dirname "$0")" && pwd)"
 exe="$root/000_HistoryExplorer/bin/Release/net48/HistoryExplorer.exe"
@@ -9,6 +11,9 @@ fi
 args=()
 for a in "$@"; do args+=("$(realpath "$a")"); done
 export MONO_IOMAP=all
+mono "$root/stubs/UpdateServer/bin/Release/net48/UpdateServer.exe" 8642 "$root/stubs/UpdateServer/site" &
+server=$!
+trap 'kill $server 2>/dev/null' EXIT
 if [ -z "${DISPLAY:-}" ]; then
   xvfb-run -a mono "$exe" "${args[@]}"
 else

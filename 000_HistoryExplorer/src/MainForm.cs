@@ -5,9 +5,11 @@ using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using HistoryData;
 using HistoryDrawing;
+using HistoryExplorerUpdate;
 using HistoryUtils;
 
 namespace HistoryExplorer
@@ -28,6 +30,8 @@ namespace HistoryExplorer
         private LevelFilter levelFilter;
         private NamespaceFilter namespaceFilter;
         private int? selectionStart;
+        private bool updatesStarted;
+        private ISet<string> offeredUpdates = new HashSet<string>();
 
         public MainForm(string[] args)
         {
@@ -88,6 +92,11 @@ namespace HistoryExplorer
             ToolStripMenuItem help = addMenu(menu, "Help", "Hilfe");
             addItem(help, "News", "Neuigkeiten...", Keys.None, (s, e) => MessageBox.Show(this, NewsText));
             addItem(help, "License", "Lizenz...", Keys.None, (s, e) => askLicense());
+            addItem(help, "CheckForUpdates", "Nach Aktualisierungen suchen", Keys.None, (s, e) =>
+            {
+                offeredUpdates.Clear();
+                UpdateManager.Instance.recheckForUpdate();
+            });
 
             ToolStrip tools = new ToolStrip();
             // Mono sizes a tool strip text box by the minimum size of its text box only.
@@ -156,11 +165,34 @@ namespace HistoryExplorer
         }
 
         /// <summary>
+        /// Once the window is shown, the program, the news and each data file with a version and a
+        /// download base look for updates on the download server.
+        /// </summary>
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            UpdateManager.Init(this);
+            UpdateManager.Instance.UpdateInfo += offerUpdates;
+            UpdateManager.Instance.UpdateProgressInfo += m => statusLabel.Text = translate("Download", "Herunterladen") + " " + m.DownloadFileCurrent + "/" + m.DownloadFileCount + ": " + m.DownloadFileProgressPercent + " %";
+            UpdateManager.Instance.add(new SoftwareUpdater(Config.Instance.Version, Config.Instance.DownloadBase));
+            UpdateManager.Instance.add(new NewsUpdater(Config.Instance.NewsVersion, Config.Instance.DownloadBase));
+            updatesStarted = true;
+            if (DataManager.Importer != null)
+            {
+                foreach (Importer file in DataManager.Importer.FileImporters)
+                {
+                    addDataUpdater(file);
+                }
+            }
+        }
+
+        /// <summary>
         /// Closes the shown source and keeps the window, the source and the settings in config.xml.
         /// </summary>
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
             DataManager.ImportDone -= importDone;
+            Updater.Abort();
             Config c = Config.Instance;
             Importer imp = DataManager.Importer;
             if (imp != null)
@@ -288,6 +320,12 @@ namespace HistoryExplorer
         /// </summary>
         private void importDone(Importer imp)
         {
+            addDataUpdater(imp);
+            // The files of a folder report their own import before the folder does.
+            if (imp != DataManager.Importer)
+            {
+                return;
+            }
             BigDateTime start, end;
             imp.Items.getStartEndTimes(out start, out end, true);
             timeFilter = new TimeFilter(start, end);
@@ -615,6 +653,67 @@ namespace HistoryExplorer
                 statusLabel.Text = Filter.zoomLevelInOut(button == MouseButtons.Right ? -1 : 1, panel.Namespace, "");
                 showChart();
             }
+        }
+        #endregion
+
+        #region updates
+        private void addDataUpdater(Importer file)
+        {
+            if (updatesStarted && file.ResourceIsFile && file.Information.Version != null && !string.IsNullOrEmpty(file.Information.DownloadBase))
+            {
+                DataUpdater updater = new DataUpdater(file.Resource, file.Information.Version, file.Information.DownloadBase);
+                file.Closed += updater.Importer_Closed;
+                UpdateManager.Instance.add(updater);
+            }
+        }
+
+        /// <summary>
+        /// Asks once per type of available update; the accepted ones run one after the other off
+        /// the window's thread.
+        /// </summary>
+        private void offerUpdates(UpdateManager manager)
+        {
+            List<string> accepted = new List<string>();
+            foreach (string type in new[] { DataUpdater.UpdaterType, NewsUpdater.UpdaterType, SoftwareUpdater.UpdaterType })
+            {
+                if (manager.updatesAvailable(type) && offeredUpdates.Add(type) &&
+                    MessageBox.Show(this, translate("UpdateAvailable", "Eine Aktualisierung ist verfügbar") + ": " + type, Text, MessageBoxButtons.YesNo) == DialogResult.Yes)
+                {
+                    accepted.Add(type);
+                }
+            }
+            if (accepted.Count > 0)
+            {
+                new Thread(() =>
+                {
+                    foreach (string type in accepted)
+                    {
+                        manager.update(type);
+                        BeginInvoke((MethodInvoker)(() => updateDone(type)));
+                    }
+                }) { IsBackground = true }.Start();
+            }
+        }
+
+        /// <summary>
+        /// After a data update the source is loaded again; after a news update the news are shown.
+        /// </summary>
+        private void updateDone(string type)
+        {
+            statusLabel.Text = "";
+            if (UpdateManager.Instance.updated(type) && type == DataUpdater.UpdaterType)
+            {
+                reloadSource();
+            }
+            if (UpdateManager.Instance.updated(type) && type == NewsUpdater.UpdaterType)
+            {
+                MessageBox.Show(this, NewsText);
+            }
+        }
+
+        public void reloadSource()
+        {
+            openSource(DataManager.Importer.Type, DataManager.Importer.Resource);
         }
         #endregion
 

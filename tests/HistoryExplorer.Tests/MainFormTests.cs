@@ -26,7 +26,7 @@ namespace HistoryExplorer.Tests
                 TestFiles.Item("Temple", "Bible.Kings", TestFiles.Date("Start", "960", bc)));
         }
 
-        private static void WithForm(string path, Action<MainForm> test)
+        internal static void WithForm(string path, Action<MainForm> test)
         {
             var form = new MainForm(path == null ? new string[0] : new[] { path });
             try

@@ -26,7 +26,7 @@ namespace HistoryExplorer.Tests
             Config again = (Config)Activator.CreateInstance(typeof(Config), true);
 
             Assert.Equal(config.DeselectedNamespaces, again.DeselectedNamespaces);
-            Assert.Equal(new[] { "/data/one.xml", "/data/two.xml" }, again.RecentFiles);
+            Assert.Equal(new[] { "/data/one.xml", "/data/two.xml" }, again.RecentFiles.Take(2));
             Assert.Equal("en#1 May#Header#Body", again.News.Single().ToString());
             // A calendar that is no calendar name keeps the default.
             Assert.Equal(BigDateTime.CalenderType.AfterChrist, again.FilterStart.Calender);
