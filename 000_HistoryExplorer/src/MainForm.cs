@@ -397,7 +397,7 @@ namespace HistoryExplorer
         /// </summary>
         public IList<Item> ShownItems
         {
-            get { return DataManager.LoadedItems == null ? new List<Item>() : DataManager.LoadedItems.filter(Filter).ToList(); }
+            get { return timeFilter == null ? new List<Item>() : DataManager.LoadedItems.filter(Filter).ToList(); }
         }
 
         public void search(string text)

@@ -210,7 +210,7 @@ namespace HistoryData
 
 			DataManager.LoadedItems.getStartEndTimes(out hStart, out hEnd, true);
 
-			// The limits are rebuilt as CE dates with category D, so the comparisons below use the
+			// The limits are rebuilt as AfterChrist dates, so the comparisons below use the
 			// same calendar as the zoom window.
 			hStart = new BigDateTime(hStart.SecondsInCalenderC, BigDateTime.CalenderType.AfterChrist, BigDateTime.ReliabilityCategory.Exact);
 			hEnd = new BigDateTime(hEnd.SecondsPeriodEndInCalenderC, BigDateTime.CalenderType.AfterChrist, BigDateTime.ReliabilityCategory.Exact);
