@@ -315,17 +315,25 @@ namespace HistoryExplorer
         }
 
         /// <summary>
-        /// Sets up the filters for the loaded items: their whole time span, at most the highest
-        /// level in the data, and the namespaces deselected before.
+        /// Each imported file with a version and a download base gets a data updater; the shown
+        /// source gets its filters and chart.
         /// </summary>
         private void importDone(Importer imp)
         {
             addDataUpdater(imp);
             // The files of a folder report their own import before the folder does.
-            if (imp != DataManager.Importer)
+            if (imp == DataManager.Importer)
             {
-                return;
+                setupFilters(imp);
             }
+        }
+
+        /// <summary>
+        /// Sets up the filters for the loaded items: their whole time span, at most the highest
+        /// level in the data, and the namespaces deselected before.
+        /// </summary>
+        private void setupFilters(Importer imp)
+        {
             BigDateTime start, end;
             imp.Items.getStartEndTimes(out start, out end, true);
             timeFilter = new TimeFilter(start, end);
@@ -570,7 +578,7 @@ namespace HistoryExplorer
                 imp.addItem(i);
             }
             imp.ListModification = true;
-            importDone(imp);
+            setupFilters(imp);
         }
         #endregion
 
