@@ -321,6 +321,8 @@ namespace HistoryDrawing
                 RendererGraphics = Graphics.FromImage(pictureBox.Image);
                 setControlStates();
             }
+            // The picture box no longer shows Image, so the next chart must build its bitmap anew.
+            VisibleWidth = VisibleHeight = 0;
         }
 
         /// <summary>

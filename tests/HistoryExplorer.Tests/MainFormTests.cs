@@ -45,6 +45,12 @@ namespace HistoryExplorer.Tests
             return form.ShownItems.Select(i => i.Name).OrderBy(n => n).ToArray();
         }
 
+        private static void AssertChartIsShown(MainForm form)
+        {
+            PictureBox box = form.Controls.OfType<System.Windows.Forms.Panel>().Single().Controls.OfType<PictureBox>().Single();
+            Assert.Same(form.DrawingManager.ImageRenderer.Image, box.Image);
+        }
+
         private static Point At(Drawing d)
         {
             Panel frame = d.Parent;
@@ -92,6 +98,10 @@ namespace HistoryExplorer.Tests
         {
             WithForm(BibleXml(TestFiles.NewFolder()), form =>
             {
+                form.search("zzz");
+                Assert.Empty(form.ShownItems);
+                form.search("");
+                AssertChartIsShown(form);
                 form.search("isaac | temple");
                 Assert.Equal(new[] { "Isaac", "Temple" }, Shown(form));
                 form.search("");
@@ -202,6 +212,7 @@ namespace HistoryExplorer.Tests
                 form.openSource("new", null);
                 form.paste(xml);
                 Assert.Equal(new[] { "Abraham", "David", "Isaac", "Jacob", "Temple" }, Shown(form));
+                AssertChartIsShown(form);
                 Assert.True(DataManager.Importer.isModified());
             });
         }
