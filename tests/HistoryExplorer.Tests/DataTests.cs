@@ -8,6 +8,12 @@ namespace HistoryExplorer.Tests
 {
     public class DataTests
     {
+        // The asserted texts are German, whatever the machine's locale.
+        public DataTests()
+        {
+            Config.Instance.Language = "de";
+        }
+
         internal static Importer Load(string type, string resource)
         {
             DataManager.Importer = DataManager.GetImporter(type, resource);

@@ -8,6 +8,12 @@ namespace HistoryExplorer.Tests
 {
     public class FilterTests
     {
+        // The asserted texts are German, whatever the machine's locale.
+        public FilterTests()
+        {
+            Config.Instance.Language = "de";
+        }
+
         private static ItemCollection Items(params Item[] items)
         {
             var collection = new ItemCollection();

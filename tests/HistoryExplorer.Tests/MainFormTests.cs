@@ -15,6 +15,12 @@ namespace HistoryExplorer.Tests
 {
     public class MainFormTests
     {
+        // The asserted texts are German, whatever the machine's locale.
+        public MainFormTests()
+        {
+            Config.Instance.Language = "de";
+        }
+
         private static string BibleXml(string dir)
         {
             string bc = "BeforeChrist";
@@ -227,6 +233,9 @@ namespace HistoryExplorer.Tests
                 ClickMenu(form, "Ansicht", "Bilder anzeigen");
                 ClickMenu(form, "Ansicht", "Darstellung", "Graustufen");
                 Assert.Equal(DrawingManager.RenderMode.Grayscale, form.DrawingManager.CurrentRenderMode);
+                ClickMenu(form, "Ansicht", "Sprache", "en");
+                form.zoomTime(1);
+                Assert.Matches(@"^\d+ B\.C\. - \d+ B\.C\. \(\d+ years\)$", form.StatusText);
             });
 
             Config again = (Config)Activator.CreateInstance(typeof(Config), true);
@@ -237,6 +246,7 @@ namespace HistoryExplorer.Tests
             Assert.Equal(file, again.ImporterRessource);
             Assert.Equal(!images, again.ShowImages);
             Assert.Equal(1, again.RenderMode);
+            Assert.Equal("en", again.Language);
         }
 
         [Fact]

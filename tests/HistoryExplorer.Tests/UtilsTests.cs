@@ -9,6 +9,12 @@ namespace HistoryExplorer.Tests
 {
     public class UtilsTests
     {
+        // The asserted texts are German, whatever the machine's locale.
+        public UtilsTests()
+        {
+            Config.Instance.Language = "de";
+        }
+
         [Fact]
         public void ConfigKeepsItsSettingsInConfigXml()
         {
@@ -17,7 +23,7 @@ namespace HistoryExplorer.Tests
             config.addEntryToRecentFilesList("/data/one.xml");
             config.addEntryToRecentFilesList("/data/two.xml");
             config.addEntryToRecentFilesList("/data/one.xml");
-            config.News = new List<News> { new News("en#1 May#Header#Body") };
+            config.News = new List<News> { new News("de#1 May#Header#Body") };
             config.FilterStart = new BigDateTime("100");
             config.save();
             string file = Path.Combine(config.LocalAppData, "config.xml");
@@ -27,7 +33,7 @@ namespace HistoryExplorer.Tests
 
             Assert.Equal(config.DeselectedNamespaces, again.DeselectedNamespaces);
             Assert.Equal(new[] { "/data/one.xml", "/data/two.xml" }, again.RecentFiles.Take(2));
-            Assert.Equal("en#1 May#Header#Body", again.News.Single().ToString());
+            Assert.Equal("de#1 May#Header#Body", again.News.Single().ToString());
             // A calendar that is no calendar name keeps the default.
             Assert.Equal(BigDateTime.CalenderType.AfterChrist, again.FilterStart.Calender);
         }
