@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Printing;
 using System.Linq;
 using PictureBox = System.Windows.Forms.PictureBox;
 using Panel = HistoryDrawing.Panel;
@@ -73,7 +72,7 @@ namespace HistoryExplorer.Tests
             return recorder.Texts;
         }
 
-        private static int CountPixels(Bitmap image, Func<Color, bool> test)
+        internal static int CountPixels(Bitmap image, Func<Color, bool> test)
         {
             int count = 0;
             for (int x = 0; x < image.Width; x++)
@@ -156,38 +155,6 @@ namespace HistoryExplorer.Tests
             Assert.False(dm.drawPanel(dm.HistoryDrawing, Color.Red, outside, 0, 10, 10, 255, 0, null, false, false));
             dm.ImageRenderer = new ScaleImageRenderer(screen, dm, 0.5f, false, screen.Width / 2, screen.Height / 2);
             Assert.True(dm.drawPanel(dm.HistoryDrawing, Color.Red, outside, 0, 10, 10, 255, 0, null, false, false));
-        }
-
-        [Fact]
-        public void ExportDrawsTheWholeChartScaled()
-        {
-            DrawingManager dm = SmallChart();
-            ImageRenderer screen = dm.ImageRenderer;
-            var export = new ScaleImageRenderer(screen, dm, 0.5f, false, (int)(screen.Width * 0.5f), (int)(screen.Height * 0.5f));
-
-            dm.ImageRenderer = export;
-            dm.redraw();
-            dm.ImageRenderer = screen;
-
-            Assert.Equal(new Size((int)(screen.Width * 0.5f), (int)(screen.Height * 0.5f)), export.Image.Size);
-            Assert.True(CountPixels(export.Image, c => c.R < 128) > 100);
-        }
-
-        [Fact]
-        public void PrintingLaysTheChartOverPages()
-        {
-            DrawingManager dm = SmallChart();
-            ImageRenderer screen = dm.ImageRenderer;
-            var preview = new PreviewPrintController();
-            var document = new PrintDocument { PrintController = preview };
-            var printer = new PrintRenderer(document, screen, dm);
-
-            dm.ImageRenderer = printer;
-            document.Print();
-            printer.finished();
-            dm.ImageRenderer = screen;
-
-            Assert.NotEmpty(preview.GetPreviewPageInfo());
         }
 
         [Fact]

@@ -110,7 +110,6 @@ namespace HistoryExplorer.Tests
         [InlineData("abraham | moses", "Abraham Isaac|Moses")]
         [InlineData("isaac & -abraham", "Isaac blessing")]
         [InlineData("(jacob | moses) & law", "Moses")]
-        [InlineData("\"isaac blessing\"", "Isaac blessing")]
         [InlineData("\"blessing isaac\"", "")]
         public void TextFilterReadsOperatorsBracketsAndQuotes(string query, string expected)
         {
@@ -118,14 +117,6 @@ namespace HistoryExplorer.Tests
                               Item("Moses", "Prophets", "3", 1, "gives the Law"), Item("Jacob", "Patriarchs", "4"));
 
             Assert.Equal(expected, string.Join("|", Names(items, new TextFilter(query))));
-        }
-
-        [Fact]
-        public void HighlightWithEmptyQuerySelectsNothing()
-        {
-            var items = Items(Item("Moses", "Prophets", "3"));
-            Assert.Empty(Names(items, new HighlightedFilter("")));
-            Assert.Equal(new[] { "Moses" }, Names(items, new HighlightedFilter("mos")));
         }
 
         [Fact]

@@ -196,6 +196,7 @@ namespace HistoryExplorer.Tests
                 {
                     Assert.Equal(form.DrawingManager.ImageRenderer.Width, image.Width);
                     Assert.Equal(form.DrawingManager.ImageRenderer.Height, image.Height);
+                    Assert.True(ChartTests.CountPixels(image, c => c.A == 255 && c.R < 128) > 100);
                 }
                 var preview = new PreviewPrintController();
                 form.print(preview);
