@@ -52,9 +52,8 @@ namespace HistoryData
             NamespaceCollection namespaces = new NamespaceCollection(true);
             foreach(Item item in items)
             {
-                // When onlyIfOK is true, every item's namespace is added whatever isOk says; only
-                // with false are items restricted to those passing isOk.
-                if(item.isOk() || onlyIfOK)
+                // With onlyIfOK only the namespaces of items passing isOk are added.
+                if(!onlyIfOK || item.isOk())
                 namespaces.addNamespace(item.Namespace);
             }
 

@@ -143,8 +143,8 @@ namespace HistoryData {
 
         /// <summary>
         /// Moves the global zoomLevel to the neighbouring entry of the sorted levels. If zoomLevel
-        /// is not itself in the set, the first larger entry counts as current, so zoom-in skips
-        /// over it. For example, levels {1,3,5} with zoomLevel 2 give before=1 and next=5.
+        /// is not itself in the set, its neighbours are the entries around it. For example, levels
+        /// {1,3,5} with zoomLevel 2 give before=1 and next=3, and zoomLevel 6 gives before=5.
         /// </summary>
         public override string zoomLevelInOut(int delta, SortedSet<int> levels, string msg) {
             IList<int> list = new List<int>(levels);
@@ -156,6 +156,10 @@ namespace HistoryData {
                     if (i - 1 >= 0) {
                         before = list[i - 1];
                     }
+                    if (list[i] > zoomLevel) {
+                        next = list[i];
+                        break;
+                    }
                     // The last entry has no successor, so next stays int.MaxValue and zoom-in
                     // reports the maximum.
                     if (i + 1 >= levels.Count) {
@@ -164,6 +168,7 @@ namespace HistoryData {
                     next = list[i + 1];
                     break;
                 }
+                before = list[i];
             }
             if (delta > 0) {
                 if (next < int.MaxValue) {

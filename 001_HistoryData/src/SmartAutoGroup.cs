@@ -163,7 +163,7 @@ namespace HistoryData {
                 return bt.copy();
             }
             long sec = bt.SecondsInCalenderC;
-            if (sec > 0) {
+            if (sec >= 0) {
                 sec = sec - sec % TimeSpanWidthSeconds + TimeSpanWidthSeconds / 2;
             } else {
                 sec = -sec;

@@ -74,7 +74,6 @@ namespace HistoryData
   		{
   			if (!testedInterface)
   			{
-  				testedInterface = true;
   				try
   				{
   					TestInterfaceInternal();
@@ -198,10 +197,10 @@ namespace HistoryData
 					}
 					finally
 					{
-						// The workbook is closed and Excel quit before the COM references are
-						// released. The previous language is restored here even when reading
-						// failed.
-						excelWorkbook.Close(true, null, null);
+						// The workbook, if it opened, is closed unsaved and Excel quit before the COM
+						// references are released. The previous language is restored here even when
+						// reading failed.
+						excelWorkbook?.Close(false, null, null);
 						excelApp.Quit();
 						Config.Instance.Language = oldLanguage;
 						releaseObject(excelWorksheet);

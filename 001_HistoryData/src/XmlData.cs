@@ -45,40 +45,42 @@ namespace HistoryData
 			cfg.NewLineHandling = NewLineHandling.Entitize;
 			cfg.NewLineChars = "\r\n";
 
-			XmlWriter writer = XmlWriter.Create(Resource, cfg);
-			writer.WriteStartDocument();
-			writer.WriteStartElement("HistoryData");
-			writer.WriteStartElement("Information");
-
-			writer.WriteElementString("Content", Information.Content);
-			writer.WriteElementString("Publisher", Information.Publisher);
-			writer.WriteElementString("YearCreation", Information.YearCreation);
-			writer.WriteElementString("YearReturn", Information.YearReturn);
-			writer.WriteElementString("License", Information.License);
-
-			if (Information.Version != null)
+			using (XmlWriter writer = XmlWriter.Create(Resource, cfg))
 			{
-				writer.WriteElementString("Version", Information.Version.ToString());
-			}
-			else
-			{
-				// An empty element is still written, because the reader expects every element in
-				// this fixed order.
-				writer.WriteElementString("Version", null);
-			}
+				writer.WriteStartDocument();
+				writer.WriteStartElement("HistoryData");
+				writer.WriteStartElement("Information");
 
-			writer.WriteElementString("DownloadBase", Information.DownloadBase);
-			writer.WriteElementString("Language", Information.Language);
+				writer.WriteElementString("Content", Information.Content);
+				writer.WriteElementString("Publisher", Information.Publisher);
+				writer.WriteElementString("YearCreation", Information.YearCreation);
+				writer.WriteElementString("YearReturn", Information.YearReturn);
+				writer.WriteElementString("License", Information.License);
 
-			writer.WriteEndElement();  // Information
+				if (Information.Version != null)
+				{
+					writer.WriteElementString("Version", Information.Version.ToString());
+				}
+				else
+				{
+					// An empty element is still written, because the reader expects every element in
+					// this fixed order.
+					writer.WriteElementString("Version", null);
+				}
+
+				writer.WriteElementString("DownloadBase", Information.DownloadBase);
+				writer.WriteElementString("Language", Information.Language);
+
+				writer.WriteEndElement();  // Information
 			
-			// The element order must match import and readItemsfromXml, which read forward through
-			// the file one element at a time.
-			writeItemsToXml(writer, this.AllItems);
+				// The element order must match import and readItemsfromXml, which read forward through
+				// the file one element at a time.
+				writeItemsToXml(writer, this.AllItems);
 
-			writer.WriteEndElement();  // HistoryData
-			writer.WriteEndDocument();
-			writer.Close();
+				writer.WriteEndElement();  // HistoryData
+				writer.WriteEndDocument();
+				writer.Close();
+			}
 
 			// The modified flags are cleared only after the file has been written and closed
 			// without an exception.
@@ -229,6 +231,7 @@ namespace HistoryData
 				{
 					addItem(i);
 				}
+				logImport(Config.Instance.Translator.translate("ReadSuccess", "erfolgreich gelesen") + " " + AllItems.Count);
 			}
 			catch
 			{
@@ -240,10 +243,7 @@ namespace HistoryData
 				{
 					if (reader != null)
 					{
-						// Success is logged whenever the reader was opened, even if a read error
-						// was logged above.
 						reader.Close();
-						logImport(Config.Instance.Translator.translate("ReadSuccess", "erfolgreich gelesen") + " " + AllItems.Count);
 					}
 				}
 				catch

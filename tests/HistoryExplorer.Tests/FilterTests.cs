@@ -93,6 +93,11 @@ namespace HistoryExplorer.Tests
             f.zoomLevelInOut(1, new Namespace("A"), "");
             Assert.Equal(new[] { "one", "three" }, Names(items, f));
             Assert.True(f.lessLevelsAvailable(new Namespace("A")));
+
+            // A start level between two levels of the data steps to the next one, and one above
+            // them all steps down to the highest.
+            Assert.Equal("Level 5", new LevelFilter(4).zoomLevelInOut(1, levels, ""));
+            Assert.Equal("Level 5", new LevelFilter(6).zoomLevelInOut(-1, levels, ""));
         }
 
         [Fact]
@@ -103,6 +108,11 @@ namespace HistoryExplorer.Tests
             deselected.addNamespace(new Namespace("A.B"));
 
             Assert.Equal(new[] { "a", "abc" }, Names(items, new NamespaceFilter(deselected)));
+
+            // Only items that pass isOk name the namespaces when asked for them.
+            items.Add(new Item { Name = "undated", Namespace = new Namespace("D") });
+            Assert.Equal(4, items.getNamespaces().Count());
+            Assert.Equal(3, items.getNamespaces(true).Count());
         }
 
         [Theory]
