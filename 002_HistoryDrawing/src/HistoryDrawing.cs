@@ -79,7 +79,7 @@ namespace HistoryDrawing
                     if (name.Contains("#"))
                     {
                         string text = HEConvert.MakeTimeSpanText(DrawingManager.Start, DrawingManager.End, false, false, false);
-                        name = name.Replace("#", text);
+                        return name.Replace("#", text);
                     }
                     return name;
                 }

@@ -62,9 +62,12 @@ namespace HistoryDrawing
                 pictureBox.MouseLeave += pictureBox_MouseLeave;
             }
             // Without an image, a 100x100 drawing area is created so that RendererGraphics exists
-            // before renderModeChanged uses it.
+            // before renderModeChanged uses it; without a panel, resize leaves the bitmap out.
             if (pB.Image == null) {
                 resize(100, 100);
+                if (parentPanel == null) {
+                    resizeVisibleImage(100, 100);
+                }
             } else {
                 RendererGraphics = Graphics.FromImage(pB.Image);
                 RendererGraphics.PageUnit = GraphicsUnit.Pixel;
@@ -92,6 +95,8 @@ namespace HistoryDrawing
             if (parentPanel != null) {
                 parentPanel.Controls.Remove(hScrollBar);
                 parentPanel.Controls.Remove(vScrollBar);
+                hScrollBar.Dispose();
+                vScrollBar.Dispose();
 
                 pictureBox.MouseDoubleClick -= pictureBox_MouseDoubleClick;
                 pictureBox.MouseDown -= pictureBox_MouseDown;
@@ -193,6 +198,8 @@ namespace HistoryDrawing
             }
             VisibleWidth = width;
             VisibleHeight = height;
+            Bitmap oldImage = Image;
+            Graphics oldGraphics = RendererGraphics;
             
             // The backing bitmap covers only the visible window, not the whole chart. All drawing
             // calls shift coordinates by the offsets into this window.
@@ -203,6 +210,8 @@ namespace HistoryDrawing
                 pictureBox.SetBounds(0, 0, width, height);
                 pictureBox.Image = Image;
             }
+            oldGraphics?.Dispose();
+            oldImage?.Dispose();
             // A new Graphics starts with default text settings, so the render mode hint must be
             // applied again.
             renderModeChanged();
@@ -463,7 +472,6 @@ namespace HistoryDrawing
             // ±2.1 million pixels overflow.
             long x = x1 * 1000;
             long y = y1 * 1000;
-            // A new brush is made on every call and is not disposed here.
             Brush b = new SolidBrush(p.Color);
             // Each step fills a small rectangle instead of calling the native line drawing. In the
             // 10x4 example each block is 3 pixels wide and 1 high, so neighbouring blocks touch or
@@ -487,6 +495,7 @@ namespace HistoryDrawing
                 x += dx_step;
                 y += dy_step;
             }
+            b.Dispose();
           
         }
 

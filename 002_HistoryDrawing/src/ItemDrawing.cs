@@ -111,12 +111,8 @@ namespace HistoryDrawing
         {
             base.setup();
 
-            // The image is only attached when images are enabled; otherwise Image keeps whatever
-            // it held before, which may be null.
-            if (Config.Instance.ShowImages)
-            {
-                Image = DrawingManager.getItemImage(this);
-            }
+            // The image is only attached when images are enabled.
+            Image = Config.Instance.ShowImages ? DrawingManager.getItemImage(this) : null;
             if (Image != null)
             {
                 // The image becomes a sibling in the same parent panel, so the panel positions,

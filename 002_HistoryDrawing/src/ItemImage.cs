@@ -20,6 +20,9 @@ namespace HistoryDrawing
         /// used.
         /// </summary>
         public override void prepareDrawing() {
+            if (imageDisplay != imageOrig) {
+                imageDisplay?.Dispose();
+            }
             switch (DrawingManager.CurrentRenderMode) {
                 case DrawingManager.RenderMode.Grayscale:
                     imageDisplay = new Bitmap(imageOrig.Width, imageOrig.Height);

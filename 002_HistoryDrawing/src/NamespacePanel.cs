@@ -84,9 +84,7 @@ namespace HistoryDrawing
                 if (DrawingManager.DrawingPointedTo != null && DrawingManager.DrawingPointedTo == this && DrawingManager.ImageRenderer.RenderToScreen) {
                     DrawingManager.drawHighlighting(this, Color.LightSteelBlue, X, Y, Width, Height);
                 }
-                // This check has no RenderToScreen condition, so a pointed-to representative item
-                // also highlights the panel when output is not on screen.
-                if (DrawingManager.DrawingPointedTo != null && DrawingManager.DrawingPointedTo is ItemDrawing && Representative != null && ((ItemDrawing)DrawingManager.DrawingPointedTo).Item.isEqual(Representative.Item)) {
+                if (DrawingManager.DrawingPointedTo != null && DrawingManager.DrawingPointedTo is ItemDrawing && Representative != null && ((ItemDrawing)DrawingManager.DrawingPointedTo).Item.isEqual(Representative.Item) && DrawingManager.ImageRenderer.RenderToScreen) {
                     DrawingManager.drawHighlighting(this, Color.LightSteelBlue, X, Y, Width, Height);
                 }
                 return true;

@@ -346,6 +346,7 @@ namespace HistoryDrawing
             // single child mode are worked out again each pass.
             doNotDrawPlaceholders = null;
             didDraw = false;
+            SingleChildMode = false;
             if (AllowSingleChildMode)
             {
                 if (!Config.Instance.ShowPanels)

@@ -132,14 +132,14 @@ namespace HistoryDrawing
             int offset = this.PageWidth;
             if (this.XMiddle > 0)
             {
-                this.apiFillRectangleNoMiddleCorrection(new SolidBrush(Color.White), -offset, -offset, this.XMiddle + offset, this.PageHeight + offset + offset);
-                this.apiFillRectangleNoMiddleCorrection(new SolidBrush(Color.White), this.PageWidth - this.XMiddle, -offset, this.XMiddle + offset, this.PageHeight + offset + offset);
+                this.apiFillRectangleNoMiddleCorrection(Brushes.White, -offset, -offset, this.XMiddle + offset, this.PageHeight + offset + offset);
+                this.apiFillRectangleNoMiddleCorrection(Brushes.White, this.PageWidth - this.XMiddle, -offset, this.XMiddle + offset, this.PageHeight + offset + offset);
             }
 
             if (this.YMiddle > 0)
             {
-                this.apiFillRectangleNoMiddleCorrection(new SolidBrush(Color.White), -offset, -offset, this.PageWidth + offset + offset, this.YMiddle + offset);
-                this.apiFillRectangleNoMiddleCorrection(new SolidBrush(Color.White), -offset, this.PageHeight - this.YMiddle, this.PageWidth + offset + offset, this.YMiddle + offset);
+                this.apiFillRectangleNoMiddleCorrection(Brushes.White, -offset, -offset, this.PageWidth + offset + offset, this.YMiddle + offset);
+                this.apiFillRectangleNoMiddleCorrection(Brushes.White, -offset, this.PageHeight - this.YMiddle, this.PageWidth + offset + offset, this.YMiddle + offset);
             }
 
             Color lightgray = Color.LightGray;
@@ -268,8 +268,11 @@ namespace HistoryDrawing
         /// </summary>
         private void drawMarker(int x, int y, Color c)
         {
-            this.apiDrawLineNoMiddleCorrection(new Pen(c, 1f), x - 3, y, x + 3, y);
-            this.apiDrawLineNoMiddleCorrection(new Pen(c, 1f), x, y - 3, x, y + 3);
+            using (Pen pen = new Pen(c, 1f))
+            {
+                this.apiDrawLineNoMiddleCorrection(pen, x - 3, y, x + 3, y);
+                this.apiDrawLineNoMiddleCorrection(pen, x, y - 3, x, y + 3);
+            }
         }
 
         protected override void apiDrawString(string text, Font font, Brush brush, int x, int y)
@@ -278,16 +281,20 @@ namespace HistoryDrawing
             y += this.YMiddle;
             // Font size, pen width and coordinates all scale by the same factor, so text keeps its
             // size relative to the rows.
-            font = new Font(font.FontFamily, font.Size * this.Scale, font.Style);
-            this.RendererGraphics.DrawString(text, font, brush, x * this.Scale, y * this.Scale);
+            using (Font scaled = new Font(font.FontFamily, font.Size * this.Scale, font.Style))
+            {
+                this.RendererGraphics.DrawString(text, scaled, brush, x * this.Scale, y * this.Scale);
+            }
         }
 
         protected override void apiDrawRectangle(Pen p, int x, int y, int width, int height)
         {
             x += this.XMiddle;
             y += this.YMiddle;
-            p = new Pen(p.Color, this.Scale);
-            this.RendererGraphics.DrawRectangle(p, x * this.Scale, y * this.Scale, width * this.Scale, height * this.Scale);
+            using (Pen scaled = new Pen(p.Color, p.Width * this.Scale) { DashStyle = p.DashStyle })
+            {
+                this.RendererGraphics.DrawRectangle(scaled, x * this.Scale, y * this.Scale, width * this.Scale, height * this.Scale);
+            }
         }
 
         protected override void apiDrawLine(Pen p, int x1, int y1, int x2, int y2)
@@ -296,26 +303,32 @@ namespace HistoryDrawing
             y1 += this.YMiddle;
             x2 += this.XMiddle;
             y2 += this.YMiddle;
-            p = new Pen(p.Color, this.Scale);
-            this.RendererGraphics.DrawLine(p, x1 * this.Scale, y1 * this.Scale, x2 * this.Scale, y2 * this.Scale);
+            using (Pen scaled = new Pen(p.Color, p.Width * this.Scale) { DashStyle = p.DashStyle })
+            {
+                this.RendererGraphics.DrawLine(scaled, x1 * this.Scale, y1 * this.Scale, x2 * this.Scale, y2 * this.Scale);
+            }
         }
 
         protected void apiDrawLineNoMiddleCorrection(Pen p, int x1, int y1, int x2, int y2)
         {
-            p = new Pen(p.Color, this.Scale);
-            this.RendererGraphics.DrawLine(p, x1 * this.Scale, y1 * this.Scale, x2 * this.Scale, y2 * this.Scale);
+            using (Pen scaled = new Pen(p.Color, p.Width * this.Scale) { DashStyle = p.DashStyle })
+            {
+                this.RendererGraphics.DrawLine(scaled, x1 * this.Scale, y1 * this.Scale, x2 * this.Scale, y2 * this.Scale);
+            }
         }
 
         protected override void apiDrawLines(Pen p, Point[] points)
         {
-            p = new Pen(p.Color, this.Scale);
             PointF[] newPoints = new PointF[points.Length];
             for (int i = 0; i < points.Length; i++)
             {
                 newPoints[i] = new PointF((points[i].X + this.XMiddle) * this.Scale, (points[i].Y + this.YMiddle) * this.Scale);
             }
 
-            this.RendererGraphics.DrawLines(p, newPoints);
+            using (Pen scaled = new Pen(p.Color, p.Width * this.Scale) { DashStyle = p.DashStyle })
+            {
+                this.RendererGraphics.DrawLines(scaled, newPoints);
+            }
         }
 
         protected override void apiFillRectangle(Brush b, int x, int y, int width, int height)
@@ -360,6 +373,11 @@ namespace HistoryDrawing
             // the pens.
             this.RendererGraphics.FillRectangle(b, (x * this.Scale) - (this.Scale / 2), (y * this.Scale) - (this.Scale / 2), width * this.Scale, height * this.Scale);
             // dodajemy pomniejszenie wspolczynnika skali, ktore czasami powodowalo, ze sie nie rysowalo
+            if (sb != null && b != sb)
+            {
+                // the mixed brush made above
+                b.Dispose();
+            }
         }
 
         protected void apiFillRectangleNoMiddleCorrection(Brush b, int x, int y, int width, int height)

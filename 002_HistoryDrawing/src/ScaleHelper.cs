@@ -77,15 +77,17 @@ namespace HistoryDrawing
 
         public void rescale()
         {
-            // A factor of 1 on both axes changes nothing, so no control is touched.
-            if (ScaleHelper.ScaleFactor.Height != 1f || ScaleHelper.ScaleFactor.Width != 1f)
+            // A factor of 1 on both axes changes nothing, so no control is touched unless an
+            // earlier rescale has to be undone.
+            if (this.rescaled || ScaleHelper.ScaleFactor.Height != 1f || ScaleHelper.ScaleFactor.Width != 1f)
             {
+                this.rescaled = true;
                 foreach (var pair in this.control2Properties)
                 {
                     if (pair.Key is Label)
                     {
-                        // Label fonts are divided by the factor while their box grows by it.
-                        pair.Key.Font = ScaleHelper.rescaleFont(pair.Value.Font, 1f / ScaleHelper.ScaleFactor.Height);
+                        // Label fonts grow by the factor like their box.
+                        pair.Key.Font = ScaleHelper.rescaleFont(pair.Value.Font, ScaleHelper.ScaleFactor.Height);
                         pair.Key.Height = (int)(pair.Value.Height * ScaleHelper.ScaleFactor.Height);
                         pair.Key.Width = (int)(pair.Value.Width * ScaleHelper.ScaleFactor.Width);
                     }
@@ -116,9 +118,7 @@ namespace HistoryDrawing
                     {
                         CheckedListBox l = (CheckedListBox)pair.Key;
                         l.Font = rescaleFont(DefaultFont, 1f);
-                        // This scales the current ItemHeight, not a stored one, so every call
-                        // grows it again.
-                        l.ItemHeight = (int)(l.ItemHeight * ScaleHelper.ScaleFactor.Height);
+                        l.ItemHeight = (int)(pair.Value.ItemHeight * ScaleHelper.ScaleFactor.Height);
                     }
 
                     if (pair.Key is DataGridView)
@@ -142,9 +142,15 @@ namespace HistoryDrawing
 
                 cp.Width = c.Width;
                 cp.Height = c.Height;
-                // Dictionary.Add throws if the same control is prepared twice, for instance when
-                // it is added again.
-                this.control2Properties.Add(c, cp);
+                if (c is CheckedListBox)
+                {
+                    cp.ItemHeight = ((CheckedListBox)c).ItemHeight;
+                }
+                // A control that is added again keeps its first, original record.
+                if (!this.control2Properties.ContainsKey(c))
+                {
+                    this.control2Properties.Add(c, cp);
+                }
             }
 
             // Children are recorded as well, even when the parent is not one of the listed types.
@@ -154,12 +160,15 @@ namespace HistoryDrawing
             }
         }
 
+        private bool rescaled;
+
         private Dictionary<Control, ControlProperties> control2Properties = new Dictionary<Control, ControlProperties>();
 
         private class ControlProperties
         {
             internal int Width { get; set; }
             internal int Height { get; set; }
+            internal int ItemHeight { get; set; }
             internal Font Font { get; set; }
         }
     }

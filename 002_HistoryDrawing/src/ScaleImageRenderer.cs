@@ -35,38 +35,48 @@ namespace HistoryDrawing
 
         protected override void apiDrawString(string text, Font font, Brush brush, int x, int y)
         {
-            font = new Font(font.FontFamily, font.Size * this.Scale, font.Style);
-            this.RendererGraphics.DrawString(text, font, brush, x * this.Scale, y * this.Scale);
+            using (Font scaled = new Font(font.FontFamily, font.Size * this.Scale, font.Style))
+            {
+                this.RendererGraphics.DrawString(text, scaled, brush, x * this.Scale, y * this.Scale);
+            }
         }
 
         protected override void apiDrawRectangle(Pen p, int x, int y, int width, int height)
         {
-            p = new Pen(p.Color, this.Scale);
-            this.RendererGraphics.DrawRectangle(p, x * this.Scale, y * this.Scale, width * this.Scale, height * this.Scale);
+            using (Pen scaled = new Pen(p.Color, p.Width * this.Scale) { DashStyle = p.DashStyle })
+            {
+                this.RendererGraphics.DrawRectangle(scaled, x * this.Scale, y * this.Scale, width * this.Scale, height * this.Scale);
+            }
         }
 
         protected override void apiDrawLine(Pen p, int x1, int y1, int x2, int y2)
         {
-            p = new Pen(p.Color, this.Scale);
-            this.RendererGraphics.DrawLine(p, x1 * this.Scale, y1 * this.Scale, x2 * this.Scale, y2 * this.Scale);
+            using (Pen scaled = new Pen(p.Color, p.Width * this.Scale) { DashStyle = p.DashStyle })
+            {
+                this.RendererGraphics.DrawLine(scaled, x1 * this.Scale, y1 * this.Scale, x2 * this.Scale, y2 * this.Scale);
+            }
         }
 
         protected void apiDrawLineNoMiddleCorrection(Pen p, int x1, int y1, int x2, int y2)
         {
-            p = new Pen(p.Color, this.Scale);
-            this.RendererGraphics.DrawLine(p, x1 * this.Scale, y1 * this.Scale, x2 * this.Scale, y2 * this.Scale);
+            using (Pen scaled = new Pen(p.Color, p.Width * this.Scale) { DashStyle = p.DashStyle })
+            {
+                this.RendererGraphics.DrawLine(scaled, x1 * this.Scale, y1 * this.Scale, x2 * this.Scale, y2 * this.Scale);
+            }
         }
 
         protected override void apiDrawLines(Pen p, Point[] points)
         {
-            p = new Pen(p.Color, this.Scale);
             PointF[] newPoints = new PointF[points.Length];
             for (int i = 0; i < points.Length; i++)
             {
                 newPoints[i] = new PointF(points[i].X * this.Scale, points[i].Y * this.Scale);
             }
 
-            this.RendererGraphics.DrawLines(p, newPoints);
+            using (Pen scaled = new Pen(p.Color, p.Width * this.Scale) { DashStyle = p.DashStyle })
+            {
+                this.RendererGraphics.DrawLines(scaled, newPoints);
+            }
         }
 
         protected override void apiFillRectangle(Brush b, int x, int y, int width, int height)

@@ -456,7 +456,7 @@ namespace HistoryDrawing
             {
                 long step = getOneStepInSeconds();
                 long secondsTemp = time.SecondsInCalenderC;
-                if (secondsTemp < 0)
+                if (secondsTemp <= 0)
                 {
                     // C# % keeps the sign of the dividend, so subtracting it moves a negative time
                     // toward zero, which is later in time. That rounds it up as well; with a step

@@ -155,6 +155,57 @@ namespace HistoryExplorer.Tests
             Assert.False(dm.drawPanel(dm.HistoryDrawing, Color.Red, outside, 0, 10, 10, 255, 0, null, false, false));
             dm.ImageRenderer = new ScaleImageRenderer(screen, dm, 0.5f, false, screen.Width / 2, screen.Height / 2);
             Assert.True(dm.drawPanel(dm.HistoryDrawing, Color.Red, outside, 0, 10, 10, 255, 0, null, false, false));
+            // A picture box outside a panel gets an offscreen image of its own.
+            Assert.False(new DrawingManager(new PictureBox()).ImageRenderer.RenderToScreen);
+        }
+
+        [Fact]
+        public void WithoutPanelsASingleItemStandsForItsNamespaceUntilASecondComes()
+        {
+            bool showPanels = Config.Instance.ShowPanels;
+            Config.Instance.ShowPanels = false;
+            try
+            {
+                DrawingManager dm = Chart(NewItem("Noah", "Flood", "2300"), NewItem("Abraham", "Bible", "2000"));
+                Panel flood = dm.getPanelByNameSpace(new Namespace("Flood"), false);
+                Assert.True(flood.SingleChildMode);
+                flood.addItem(NewItem("Ark", "Flood", "2290"));
+                dm.HistoryDrawing.prepareDrawing();
+                Assert.False(flood.SingleChildMode);
+            }
+            finally
+            {
+                Config.Instance.ShowPanels = showPanels;
+            }
+        }
+
+        [Fact]
+        public void RescaleWorksFromTheOriginalSizes()
+        {
+            var root = new System.Windows.Forms.Form();
+            var helper = new ScaleHelper(root);
+            root.ControlAdded += helper.controlAdded;
+            var label = new System.Windows.Forms.Label { Font = new Font(FontFamily.GenericSansSerif, 10f), Height = 20 };
+            root.Controls.Add(label);
+            try
+            {
+                ScaleHelper.ScaleFactor = new SizeF(1.5f, 1.5f);
+                helper.rescale();
+                helper.rescale();
+                Assert.Equal(15f, label.Font.Size);
+                Assert.Equal(30, label.Height);
+                root.Controls.Remove(label);
+                root.Controls.Add(label);
+
+                ScaleHelper.ScaleFactor = new SizeF(1f, 1f);
+                helper.rescale();
+                Assert.Equal(10f, label.Font.Size);
+                Assert.Equal(20, label.Height);
+            }
+            finally
+            {
+                ScaleHelper.ScaleFactor = new SizeF(1f, 1f);
+            }
         }
 
         [Fact]
