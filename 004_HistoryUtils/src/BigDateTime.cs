@@ -1370,10 +1370,12 @@ namespace HistoryUtils {
                 if (this.dateAsText == "min") {
                 } else if (this.IsDateNow) {
                     totalSeconds = DateTime.Now.Ticks / 10000000;
+                    this.totalSecondsEndOfPeriod = -1;
                 } else if (this.IsDateToday) {
                     // "today" is midnight of the local date, always counted AfterChrist whatever
-                    // the calendar field says. No period end is set here.
+                    // the calendar field says. Its period ends where it starts.
                     this.totalSeconds = this.makeSeconds(CalenderType.AfterChrist, DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day);
+                    this.totalSecondsEndOfPeriod = -1;
                 } else {
                     this.totalSeconds = this.makeSeconds(this.dateAsText, false);
                     this.totalSecondsEndOfPeriod = this.makeSeconds(this.dateAsText, true);

@@ -99,7 +99,8 @@ namespace HistoryUtils
                 i = 10;
             }
             String start = path.Substring(0, i + 1);
-            String end = path.Substring(path.Length - length + 6 + i, length - 6 - i);
+            int n = Math.Max(0, length - 6 - i);
+            String end = path.Substring(path.Length - n, n);
 
             return start + " ... " + end;
         }
@@ -360,6 +361,7 @@ namespace HistoryUtils
             name = name.Replace("<", "_");
             name = name.Replace(">", "_");
             name = name.Replace("|", "_");
+            name = name.Replace("?", "_");
             return name;
         }
     }

@@ -15,7 +15,7 @@ namespace HistoryUtils
         public News(string news)
         {
             char[] del = { '#' };
-            string[] news2 = news.Split(del);
+            string[] news2 = news.Split(del, 4);
             if (news2.Length > 0)
             {
                 this.Language = news2[0].ToLower();

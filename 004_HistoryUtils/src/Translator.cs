@@ -75,7 +75,11 @@ namespace HistoryUtils
                     {
                         translations.Add(old_text, new_text);
                     }
-                    moveToNextElement(reader);
+                    // Reading the content may already have reached the next element.
+                    if (reader.NodeType != XmlNodeType.Element)
+                    {
+                        moveToNextElement(reader);
+                    }
                 }
             }
             catch

@@ -72,6 +72,10 @@ namespace HistoryExplorer.Tests
             BigDateTime far = new BigDateTime("5.3000000000");
             Assert.False(far.DateError);
             Assert.True(new BigDateTime("3000000000") < far && far < new BigDateTime("3000000001"));
+
+            // A year set to now keeps no period end of the year.
+            far.Date = "now";
+            Assert.Equal(far.Seconds, far.SecondsPeriodEnd);
         }
 
         [Fact]
