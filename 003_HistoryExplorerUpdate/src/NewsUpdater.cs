@@ -64,12 +64,12 @@ namespace HistoryExplorerUpdate
         {
 
             WebRequest request = createWebrequest(Url + "/news.php?mode=plain");
-            WebResponse response = request.GetResponse();
-
-            TextReader reader = new StreamReader(response.GetResponseStream(), System.Text.Encoding.UTF7);
-            String rawnews = reader.ReadToEnd();
-            reader.Close();
-            response.Close();
+            String rawnews;
+            using (WebResponse response = request.GetResponse())
+            using (TextReader reader = new StreamReader(response.GetResponseStream(), System.Text.Encoding.UTF7))
+            {
+                rawnews = reader.ReadToEnd();
+            }
 
             char[] delimiterChars = { '|' };
             string[] news = rawnews.Trim().Split(delimiterChars);

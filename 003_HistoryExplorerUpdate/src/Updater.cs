@@ -51,12 +51,13 @@ namespace HistoryExplorerUpdate
             {
                 myThread = Thread.CurrentThread;
                 WebRequest request = createWebrequest(buildUrl());
-                WebResponse response = request.GetResponse();
-                TextReader reader = new StreamReader(response.GetResponseStream());
-                String _newVersion = reader.ReadToEnd();
-                myThread = null;
-                reader.Close();
-                response.Close();
+                String _newVersion;
+                using (WebResponse response = request.GetResponse())
+                using (TextReader reader = new StreamReader(response.GetResponseStream()))
+                {
+                    _newVersion = reader.ReadToEnd();
+                    myThread = null;
+                }
                 newVersion = new Version(_newVersion.Trim());
 
                 if (newVersion.CompareTo(Version) > 0)
@@ -78,34 +79,41 @@ namespace HistoryExplorerUpdate
         protected void download(String url, String saveTo)
         {
             WebRequest request = createWebrequest(url);
-            WebResponse response = request.GetResponse();
-            
-            Stream inputstream = response.GetResponseStream();
-
-            FileStream writer = new FileStream(saveTo, FileMode.CreateNew);
-
-            Byte[] buffer = new Byte[2048];
-            Int64 read = 0;
-            UpdateManager.Instance.DownloadFileSize = response.ContentLength;
-            UpdateManager.Instance.invokeFireProgress();
-            while (response.ContentLength > read)
+            using (WebResponse response = request.GetResponse())
             {
-                int size = inputstream.Read(buffer, 0, 2048);
-                if (size == 0)
-                {
-                    writer.Close();
-                    response.Close();
-                    throw new IOException("Download incomplete");
-                }
-                read += size;
-                writer.Write(buffer, 0, size);    
-                UpdateManager.Instance.DownloadProgressFile = read;
-                UpdateManager.Instance.invokeFireProgress();
-    
-            }
-            writer.Close();
+                Stream inputstream = response.GetResponseStream();
 
-            response.Close();
+                using (FileStream writer = new FileStream(saveTo, FileMode.CreateNew))
+                {
+                    Byte[] buffer = new Byte[2048];
+                    Int64 read = 0;
+                    UpdateManager.Instance.DownloadFileSize = response.ContentLength;
+                    UpdateManager.Instance.invokeFireProgress();
+                    // Without a content length (-1) the stream is read to its end.
+                    while (response.ContentLength < 0 || response.ContentLength > read)
+                    {
+                        int size = inputstream.Read(buffer, 0, 2048);
+                        if (size == 0)
+                        {
+                            if (response.ContentLength < 0)
+                            {
+                                break;
+                            }
+                            writer.Close();
+                            response.Close();
+                            throw new IOException("Download incomplete");
+                        }
+                        read += size;
+                        writer.Write(buffer, 0, size);    
+                        UpdateManager.Instance.DownloadProgressFile = read;
+                        UpdateManager.Instance.invokeFireProgress();
+    
+                    }
+                    writer.Close();
+
+                    response.Close();
+                }
+            }
         }
 
         public virtual void cleanUp()
