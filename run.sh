@@ -4,7 +4,7 @@
 # while the program runs.
 set -euo pipefail
 root="$(cd "$(dirname "$0")" && pwd)"
-exe="$root/000_HistoryExplorer/bin/Release/net48/HistoryExplorer.exe"
+exe="$root/HistoryExplorer/bin/Release/net48/HistoryExplorer.exe"
 if [ ! -f "$exe" ] || [ -n "$(find "$root" -name '*.cs' -newer "$exe" -not -path '*/obj/*' | head -1)" ]; then
   dotnet build "$root/HistoryExplorer.sln" -c Release -nologo -v q
 fi
