@@ -32,11 +32,11 @@ namespace HistoryData
 
             if (Directory.Exists(directory))
             {
-                string[] xlsFiles = Directory.GetFiles(directory);
-                foreach (string file in xlsFiles)
+                string[] files = Directory.GetFiles(directory);
+                foreach (string file in files)
                 {
-                    string lext = Path.GetExtension(file).ToLower();
-                    if (lext == ".xls" || lext == ".xlsx" || lext == ".xlsm")
+                    string extension = Path.GetExtension(file).ToLower();
+                    if (extension == ".xls" || extension == ".xlsx" || extension == ".xlsm")
                     {
                         // Spreadsheets are silently ignored when the Excel interface is not
                         // available; XML files are still loaded.
@@ -61,7 +61,7 @@ namespace HistoryData
                             importers.Add(importer);
                         }
                     }
-                    else if (lext == ".xml")
+                    else if (extension == ".xml")
                     {
                         Importer importer = new XmlData(file);
                         importer.GroupImporter = this;
@@ -83,21 +83,21 @@ namespace HistoryData
             // Children whose beforeImport throws, for example a file that is open elsewhere, are
             // dropped from the list for the rest of this importer's life, so later import, reload
             // and display calls no longer see them.
-            IList<Importer> nfi = new List<Importer>();
+            IList<Importer> openedImporters = new List<Importer>();
             //prüfe zunächst, alle Dateien geöffnet werden können
             foreach(Importer importer in importers)
             {
                 try
                 {
                     importer.beforeImport();
-                    nfi.Add(importer);
+                    openedImporters.Add(importer);
                 }
                 catch
                 { 
                     //Datei geöffnet, kann nicht bearbeitet werden
                 }
             }
-            importers = nfi;
+            importers = openedImporters;
         }
 
         public override void import()
@@ -243,17 +243,17 @@ namespace HistoryData
         /// <summary>
         /// Removing an importer that is not in the list does nothing.
         /// </summary>
-        public void RemoveImporter(Importer xlsimp)
+        public void RemoveImporter(Importer importer)
         {
-            importers.Remove(xlsimp);
+            importers.Remove(importer);
         }
 
-        public void AddImporter(XmlData xout)
+        public void AddImporter(XmlData importer)
         {
             // An existing GroupImporter of the added importer is kept; only an unset one is
             // pointed at this folder.
-            if (xout.GroupImporter == null) xout.GroupImporter = this;
-            importers.Add(xout);
+            if (importer.GroupImporter == null) importer.GroupImporter = this;
+            importers.Add(importer);
         }
 
         public override bool IsGroupImporter

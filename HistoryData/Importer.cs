@@ -138,15 +138,15 @@ namespace HistoryData
             {
                 if (Information.YearCreation != null && Information.YearCreation.Trim() != "")
                 {
-                    BigDateTime cratorOffset = new BigDateTime(Information.YearCreation, BigDateTime.CalenderType.BeforeChrist, BigDateTime.ReliabilityCategory.Exact);
+                    BigDateTime creationOffset = new BigDateTime(Information.YearCreation, BigDateTime.CalenderType.BeforeChrist, BigDateTime.ReliabilityCategory.Exact);
                     if (Config.Instance.OffsetCreationData == null)
                     {
                         Config.Instance.setOffsetCreationData(Information.YearCreation, ResourceForDisplayShort);
                     }
-                    if (cratorOffset.SecondsInCalenderC != Config.Instance.OffsetCreation.SecondsInCalenderC)
+                    if (creationOffset.SecondsInCalenderC != Config.Instance.OffsetCreation.SecondsInCalenderC)
                     {
                         CalenderDatesOK = false;
-                        String msg = Config.Instance.Translator.translate("CreationCalanderDatesMissMatch", "Schöpfungsdatum unterschiedlich") + ": " + ResourceForDisplayShort + " (" + cratorOffset.DisplayTextShort + ") <> " + Config.Instance.OffsetCreationSource + " (" + Config.Instance.OffsetCreation.DisplayTextShort + ")";
+                        String msg = Config.Instance.Translator.translate("CreationCalanderDatesMissMatch", "Schöpfungsdatum unterschiedlich") + ": " + ResourceForDisplayShort + " (" + creationOffset.DisplayTextShort + ") <> " + Config.Instance.OffsetCreationSource + " (" + Config.Instance.OffsetCreation.DisplayTextShort + ")";
                         CalanderDatesMissMatchInfo = msg;
                         logImport(msg);
                     }

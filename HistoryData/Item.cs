@@ -509,7 +509,7 @@ namespace HistoryData
         /// <summary>
         /// About 20.1 billion years in seconds; the product stays within the range of long.
         /// </summary>
-        private static long TwentyBioYearsSec = ((long)(20100000000L)) * BigDateTime.SecondsPerYear;
+        private static long TwentyBioYearsSec = 20100000000L * BigDateTime.SecondsPerYear;
 
         /// <summary>
         /// Start and End are joined through their string forms, so two items match here only if

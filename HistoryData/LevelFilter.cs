@@ -29,9 +29,9 @@ namespace HistoryData {
             if (i.isEmpty()) {
                 return false;
             }
-            int lNs = getCurrentLevelForNamespace(i.Namespace);
-            if (lNs != -1) {
-                if (i.Level <= lNs) {
+            int namespaceLevel = getCurrentLevelForNamespace(i.Namespace);
+            if (namespaceLevel != -1) {
+                if (i.Level <= namespaceLevel) {
                     passedForNamespace(i);
                     return true;
                 } else {

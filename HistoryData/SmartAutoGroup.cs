@@ -88,24 +88,24 @@ namespace HistoryData {
                     }
                 }
                 // only items that are needed as a group
-                foreach (KeyValuePair<string, GroupItems> griVal in GroupedItemToItemCollection) {
+                foreach (KeyValuePair<string, GroupItems> entry in GroupedItemToItemCollection) {
                     // remove too small groups and groups that are used to doNotGroup things
-                    if (griVal.Value.GroupedItems.getItemCount() >= Config.Instance.AutoGroupItemsMinGroupSize
-                        && !doNotGroupThis.ContainsKey(griVal.Value.GroupItem.Namespace.FullNameBrackets)) {
+                    if (entry.Value.GroupedItems.getItemCount() >= Config.Instance.AutoGroupItemsMinGroupSize
+                        && !doNotGroupThis.ContainsKey(entry.Value.GroupItem.Namespace.FullNameBrackets)) {
                         // fill set of original items that are contained in a group
-                        foreach (Item i in griVal.Value.GroupedItems) {
+                        foreach (Item i in entry.Value.GroupedItems) {
                             groupedSet.Add(i.Key);
                             // A highlighted item that gets grouped is replaced in the highlights
                             // by its group item, added once per group.
                             if (inHighlightSet.ContainsKey(i.Key)) {
                                 inHighlightSet.Remove(i.Key);
-                                if (!groupedInHighlightSet.ContainsKey(griVal.Value.GroupItem.Key)) {
-                                    groupedInHighlightSet.Add(griVal.Value.GroupItem.Key, griVal.Value.GroupItem);
+                                if (!groupedInHighlightSet.ContainsKey(entry.Value.GroupItem.Key)) {
+                                    groupedInHighlightSet.Add(entry.Value.GroupItem.Key, entry.Value.GroupItem);
                                 }
                             }
                         }
                     } else {
-                        tooSmallGroups.Add(griVal.Key);
+                        tooSmallGroups.Add(entry.Key);
                     }
                 }
                 // remove all unneeded groups
@@ -122,13 +122,13 @@ namespace HistoryData {
                 }
                 // now create a group item with the name {10} GStart ...
                 // {Anzahl_der_gruppierten_Elemente} Name_des_ersten_gruppierten_Elemente ...
-                foreach (KeyValuePair<string, GroupItems> griVal in GroupedItemToItemCollection) {
-                    Item groupItem = griVal.Value.GroupItem;
+                foreach (KeyValuePair<string, GroupItems> entry in GroupedItemToItemCollection) {
+                    Item groupItem = entry.Value.GroupItem;
                     // The name is set only after keying, for example "{12} FirstName ...", and
                     // IsGroupItem blanks the name to rebuild the same key.
-                    groupItem.Name = "{" + griVal.Value.GroupedItems.getItemCount() + "} "
-                        + griVal.Value.GroupedItems.getAt(0).Name + " ...";
-                    GroupedCollection.Add(griVal.Value.GroupItem);
+                    groupItem.Name = "{" + entry.Value.GroupedItems.getItemCount() + "} "
+                        + entry.Value.GroupedItems.getAt(0).Name + " ...";
+                    GroupedCollection.Add(entry.Value.GroupItem);
                 }
                 // the highlights
                 foreach (KeyValuePair<string, Item> i in inHighlightSet) {

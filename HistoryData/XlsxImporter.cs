@@ -114,7 +114,7 @@ namespace HistoryData
 				Range excelRange = null;
 			    try
 			    {
-					int lin = 0;
+					int row = 0;
 					
 					string oldLanguage = Config.Instance.Language;
 				    excelApp = new ApplicationClass();
@@ -148,42 +148,42 @@ namespace HistoryData
 						excelWorksheet = (Microsoft.Office.Interop.Excel.Worksheet)excelWorkbook.Worksheets.get_Item(2);
                			excelRange = excelWorksheet.UsedRange;        
                			// Row 1 is the header, so data starts at row 2.
-               			for (lin = 2; lin <= excelRange.Rows.Count; lin++)
+               			for (row = 2; row <= excelRange.Rows.Count; row++)
                			{
                				Item i = null;
                				try
                				{
                					i = new Item(Information);
-								i.Name = getCellValueString(excelRange.Cells[lin, 1], null);
-								i.Namespace = new Namespace(getCellValueString(excelRange.Cells[lin, 2], null));
-								int adder = 0;
+								i.Name = getCellValueString(excelRange.Cells[row, 1], null);
+								i.Namespace = new Namespace(getCellValueString(excelRange.Cells[row, 2], null));
+								int columnShift = 0;
 								Version version = new Version(2, 0);
 								// Format 2.0 and later add chart start and chart end columns (4
 								// and 8), which shifts every later column by 2. For example,
 								// Description moves from column 9 to column 11.
 								if (fileFormatVersion >= version)
 								{
-									i.Start = getCellValueBigDateTime(excelRange.Cells[lin, 3], excelRange.Cells[lin, 5], excelRange.Cells[lin, 6], null);
-									i.End = getCellValueBigDateTime(excelRange.Cells[lin, 7], excelRange.Cells[lin, 9], excelRange.Cells[lin, 10], null);
-									i.DetailedChartStart = getCellValueBigDateTime(excelRange.Cells[lin, 4], excelRange.Cells[lin, 5], excelRange.Cells[lin, 6], null);
-									i.DetailedChartEnd = getCellValueBigDateTime(excelRange.Cells[lin, 8], excelRange.Cells[lin, 9], excelRange.Cells[lin, 10], null);
-									adder = 2;
+									i.Start = getCellValueBigDateTime(excelRange.Cells[row, 3], excelRange.Cells[row, 5], excelRange.Cells[row, 6], null);
+									i.End = getCellValueBigDateTime(excelRange.Cells[row, 7], excelRange.Cells[row, 9], excelRange.Cells[row, 10], null);
+									i.DetailedChartStart = getCellValueBigDateTime(excelRange.Cells[row, 4], excelRange.Cells[row, 5], excelRange.Cells[row, 6], null);
+									i.DetailedChartEnd = getCellValueBigDateTime(excelRange.Cells[row, 8], excelRange.Cells[row, 9], excelRange.Cells[row, 10], null);
+									columnShift = 2;
 								}
 								else
 								{
-									i.Start = getCellValueBigDateTime(excelRange.Cells[lin, 3], excelRange.Cells[lin, 4], excelRange.Cells[lin, 5], null);
-									i.End = getCellValueBigDateTime(excelRange.Cells[lin, 6], excelRange.Cells[lin, 7], excelRange.Cells[lin, 8], null);
+									i.Start = getCellValueBigDateTime(excelRange.Cells[row, 3], excelRange.Cells[row, 4], excelRange.Cells[row, 5], null);
+									i.End = getCellValueBigDateTime(excelRange.Cells[row, 6], excelRange.Cells[row, 7], excelRange.Cells[row, 8], null);
 									i.DetailedChartStart = null;
 									i.DetailedChartEnd = null;
 								}
-								i.Description = getCellValueString(excelRange.Cells[lin, 9 + adder], null);
-								i.Links = getCellValueString(excelRange.Cells[lin, 10 + adder], null);
-								i.Bibliography = getCellValueString(excelRange.Cells[lin, 11 + adder], null);
-								i.Bibletexts = getCellValueString(excelRange.Cells[lin, 12 + adder], null);
-								i.Author = getCellValueString(excelRange.Cells[lin, 13 + adder], null);
-								i.Group = getCellValueString(excelRange.Cells[lin, 14 + adder], null);
-								i.Level = getCellValueInt(excelRange.Cells[lin, 15 + adder], 0);
-								i.Image = getCellValueString(excelRange.Cells[lin, 16 + adder], null);
+								i.Description = getCellValueString(excelRange.Cells[row, 9 + columnShift], null);
+								i.Links = getCellValueString(excelRange.Cells[row, 10 + columnShift], null);
+								i.Bibliography = getCellValueString(excelRange.Cells[row, 11 + columnShift], null);
+								i.Bibletexts = getCellValueString(excelRange.Cells[row, 12 + columnShift], null);
+								i.Author = getCellValueString(excelRange.Cells[row, 13 + columnShift], null);
+								i.Group = getCellValueString(excelRange.Cells[row, 14 + columnShift], null);
+								i.Level = getCellValueInt(excelRange.Cells[row, 15 + columnShift], 0);
+								i.Image = getCellValueString(excelRange.Cells[row, 16 + columnShift], null);
 								addItem(i);
 							}
 							catch
@@ -245,10 +245,10 @@ namespace HistoryData
 			{
 				return defaultValue;
 			}
-			BigDateTime.CalenderType cak = BigDateTime.ConvertShortStringToCalenderType(cal);
-			BigDateTime.ReliabilityCategory rak = HEConvert.ConvertToReliability(rel);
+			BigDateTime.CalenderType calender = BigDateTime.ConvertShortStringToCalenderType(cal);
+			BigDateTime.ReliabilityCategory reliability = HEConvert.ConvertToReliability(rel);
 
-			return new BigDateTime(val, cak, rak);
+			return new BigDateTime(val, calender, reliability);
 		}
 		
 		
@@ -258,8 +258,8 @@ namespace HistoryData
 		/// </summary>
 		private string getCellValueString(object r, string defVal)
 		{
-			Range r0 = (Range) r;
-			string ret = Convert.ToString(r0.Value2);
+			Range range = (Range) r;
+			string ret = Convert.ToString(range.Value2);
 			if (ret == "" || ret == null)
 			{
 				ret = defVal;
@@ -277,8 +277,8 @@ namespace HistoryData
 		/// </summary>
 		private int getCellValueInt(object r, int defVal)
 		{
-			Range r0 = (Range) r;
-			object o = r0.Value2;
+			Range range = (Range) r;
+			object o = range.Value2;
 			if (o == null || o.ToString().Trim().Equals(""))
 			{
 				o = defVal;
@@ -310,9 +310,9 @@ namespace HistoryData
 		{ 
 			get
 			{
-				IList<Importer> impl = new List<Importer>();
-				impl.Add(this);
-				return impl;
+				IList<Importer> importers = new List<Importer>();
+				importers.Add(this);
+				return importers;
 			}
 		}
 	}

@@ -156,10 +156,10 @@ namespace HistoryData
 		/// <summary>
 		/// copy data into local values.
 		/// </summary>
-		private void setData(Importer ximp)
+		private void setData(Importer importer)
 		{
-			this.Information = ximp.Information;
-			this.AllItems = ximp.AllItems;
+			this.Information = importer.Information;
+			this.AllItems = importer.AllItems;
 		}
 		
 		public override bool CanImport
@@ -226,7 +226,7 @@ namespace HistoryData
 				Information.Resource = Resource;
 				checkCalenderDates();
 
-				IList<Item> items = readItemsfromXml(reader, Information, new logHandler(logImport));
+				IList<Item> items = readItemsfromXml(reader, Information, logImport);
 				foreach (Item i in items)
 				{
 					addItem(i);
@@ -351,9 +351,9 @@ namespace HistoryData
 		{ 
 			get
 			{
-				IList<Importer> impl = new List<Importer>();
-				impl.Add(this);
-				return impl;
+				IList<Importer> importers = new List<Importer>();
+				importers.Add(this);
+				return importers;
 			}
 		}
 
