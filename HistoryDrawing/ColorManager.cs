@@ -22,7 +22,6 @@ namespace HistoryDrawing
 
         private void nextStep()
         {
-                Math.Sin(2 * 1.0 * Math.PI);
                 this.dstep += 137;
                 var d = this.dstep;
                 // Each step advances the phase by 137, and the three channels use different

@@ -5,7 +5,7 @@ namespace HistoryDrawing
 {
 	#region doc
 	/// <summary>
-	/// A <see cref="Event"/> is an <see cref="ItemDrawing"/> that represents an <see cref="HistoryData.Event"/>.
+	/// A <see cref="Event"/> is an <see cref="ItemDrawing"/> that represents an <see cref="HistoryData.Item"/>.
 	/// </summary>
 	#endregion
 	public class Event : ItemDrawing
@@ -28,12 +28,12 @@ namespace HistoryDrawing
 			// on the event x.
 			X = xOfEvent - DrawingManager.RowHeight/2;
 			SizeF s = DrawingManager.measureString(ChartName, Config.Instance.ChartFontCurrent);
-			int tw = (int)(s.Width) + 1;
+			int textWidth = (int)(s.Width) + 1;
 			// some pixel over the dot and then size of the text
 			Height = DrawingManager.RowHeight;
 			// One row height is reserved for the marker, then the text width; the extra pixel in
-			// tw covers rounding down of the measured width.
-			Width = DrawingManager.RowHeight + tw;
+			// textWidth covers rounding down of the measured width.
+			Width = DrawingManager.RowHeight + textWidth;
 			prepareDrawingImage();
 		}
 
@@ -47,12 +47,12 @@ namespace HistoryDrawing
 			int yo = 3;
 			// Default outline is opaque black; it becomes dark blue on screen when the item has an
 			// image, to show there is more to see.
-			Color c3 = Color.FromArgb(255, 0, 0, 0);
-			Color c1 = Color;
-			Color c2 = Color.Red;
+			Color outlineColor = Color.FromArgb(255, 0, 0, 0);
+			Color crossColor = Color;
+			Color groupColor = Color.Red;
 			if (Item.ImageAvailable && DrawingManager.ImageRenderer.RenderToScreen)
 			{
-				c3 = Color.DarkBlue;
+				outlineColor = Color.DarkBlue;
 			}
 			if (Item.IsGlobalGroup)
 			{
@@ -60,36 +60,36 @@ namespace HistoryDrawing
 				{
 					int c = HEConvert.ConvertHexString(Item.GlobalGroupColorDark);
 					if (c >= 0 && c < (256 * 256 * 256))
-						c2 = Color.FromArgb((c >> 16) % 256, (c >> 8) % 256, c % 256);
+						groupColor = Color.FromArgb((c >> 16) % 256, (c >> 8) % 256, c % 256);
 				}
 				// Global group events use the dark group colour, or red if none is valid, for both
 				// the outline and the label.
-				c3 = c2;
+				outlineColor = groupColor;
 			}
 
 			// Greyscale and black-and-white modes override all colours, including the group
 			// colours chosen above.
 			if (DrawingManager.CurrentRenderMode == DrawingManager.RenderMode.Grayscale)
 			{
-				c3 = Color.Black;
-				c1 = Color.LightGray;
-				c2 = Color.Gray;
+				outlineColor = Color.Black;
+				crossColor = Color.LightGray;
+				groupColor = Color.Gray;
 			}
 			if (DrawingManager.CurrentRenderMode == DrawingManager.RenderMode.BlackWhite)
 			{
-				c3 = Color.Black;
-				c1 = Color.Black;
-				c2 = Color.Black;
+				outlineColor = Color.Black;
+				crossColor = Color.Black;
+				groupColor = Color.Black;
 			}
 
-			// Four offset lines draw a one-pixel outline around the cross; the two lines in c1
-			// drawn after them form its centre.
-			DrawingManager.drawLine(this, c3, xOfEvent - hx, Y + hy + 1, DrawingManager.Direction.Right, hx + hx, false, false);
-			DrawingManager.drawLine(this, c3, xOfEvent - hx, Y + hy - 1, DrawingManager.Direction.Right, hx + hx, false, false);
-			DrawingManager.drawLine(this, c3, xOfEvent + 1, Y + hy - hx, DrawingManager.Direction.Down, hx + hx, false, false);
-			DrawingManager.drawLine(this, c3, xOfEvent - 1, Y + hy - hx, DrawingManager.Direction.Down, hx + hx, false, false);
-			DrawingManager.drawLine(this, c1, xOfEvent - hx, Y + hy, DrawingManager.Direction.Right, hx + hx, false, false);
-			DrawingManager.drawLine(this, c1, xOfEvent, Y + hy - hx, DrawingManager.Direction.Down, hx + hx, false, false);
+			// Four offset lines draw a one-pixel outline around the cross; the two lines in
+			// crossColor drawn after them form its centre.
+			DrawingManager.drawLine(this, outlineColor, xOfEvent - hx, Y + hy + 1, DrawingManager.Direction.Right, hx + hx, false, false);
+			DrawingManager.drawLine(this, outlineColor, xOfEvent - hx, Y + hy - 1, DrawingManager.Direction.Right, hx + hx, false, false);
+			DrawingManager.drawLine(this, outlineColor, xOfEvent + 1, Y + hy - hx, DrawingManager.Direction.Down, hx + hx, false, false);
+			DrawingManager.drawLine(this, outlineColor, xOfEvent - 1, Y + hy - hx, DrawingManager.Direction.Down, hx + hx, false, false);
+			DrawingManager.drawLine(this, crossColor, xOfEvent - hx, Y + hy, DrawingManager.Direction.Right, hx + hx, false, false);
+			DrawingManager.drawLine(this, crossColor, xOfEvent, Y + hy - hx, DrawingManager.Direction.Down, hx + hx, false, false);
 
 			// if we are selected, we should be highlighted!
 			if (Highlight && DrawingManager.ImageRenderer.RenderToScreen)
@@ -125,11 +125,11 @@ namespace HistoryDrawing
 			{
 				// The label starts right of the cross arm and three pixels above the row so it
 				// sits level with the marker.
-				DrawingManager.drawString(this, ChartName, Config.Instance.ChartFontCurrent, xOfEvent + hx, Y - yo, DrawingManager.Alignment.Left, c2);
+				DrawingManager.drawString(this, ChartName, Config.Instance.ChartFontCurrent, xOfEvent + hx, Y - yo, DrawingManager.Alignment.Left, groupColor);
 			}
 			else
 			{
-				DrawingManager.drawString(this, ChartName, Config.Instance.ChartFontCurrent, xOfEvent + hx, Y - yo, DrawingManager.Alignment.Left, c3);
+				DrawingManager.drawString(this, ChartName, Config.Instance.ChartFontCurrent, xOfEvent + hx, Y - yo, DrawingManager.Alignment.Left, outlineColor);
 			}
 
 			drawImage();

@@ -171,11 +171,11 @@ namespace HistoryDrawing
             if (License.getLicense().IsTemporary)
             {
                 // print watermark!
-                Font bigTimer = new Font("Arial", 50, FontStyle.Bold);
-                SizeF s = DrawingManager.measureString("HistoryExplorer Evaluation", bigTimer);
+                Font watermarkFont = new Font("Arial", 50, FontStyle.Bold);
+                SizeF s = DrawingManager.measureString("HistoryExplorer Evaluation", watermarkFont);
                 // Centred in the visible part of the image, not the whole chart, so it stays in
                 // view when scrolled; the colour is partly transparent grey.
-                DrawingManager.drawString(this, "HistoryExplorer Evaluation", bigTimer, DrawingManager.ImageRenderer.XOffset + DrawingManager.ImageRenderer.VisibleWidth / 2 - (int)(s.Width) / 2, DrawingManager.ImageRenderer.YOffset + DrawingManager.ImageRenderer.VisibleHeight / 2 - (int)(s.Height )/ 2, DrawingManager.Alignment.Left, Color.FromArgb(80, 80, 80, 80));
+                DrawingManager.drawString(this, "HistoryExplorer Evaluation", watermarkFont, DrawingManager.ImageRenderer.XOffset + DrawingManager.ImageRenderer.VisibleWidth / 2 - (int)(s.Width) / 2, DrawingManager.ImageRenderer.YOffset + DrawingManager.ImageRenderer.VisibleHeight / 2 - (int)(s.Height )/ 2, DrawingManager.Alignment.Left, Color.FromArgb(80, 80, 80, 80));
             }
         }
 

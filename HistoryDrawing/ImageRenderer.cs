@@ -348,9 +348,7 @@ namespace HistoryDrawing
         }
 
         public virtual SizeF measureString(string text, Font chartFont) {
-            SizeF result = RendererGraphics.MeasureString(text, chartFont);
-            result.Height = (float) result.Height;
-            return result;
+            return RendererGraphics.MeasureString(text, chartFont);
         }
 
         public virtual void clear(Color color) {
@@ -516,7 +514,7 @@ namespace HistoryDrawing
             // An array of n points gives n-1 segments. An empty or single-point array draws
             // nothing.
             for (int i = 0; i < points.Length - 1; i++) {
-                WineDrawLine(p, (int)points[i].X, (int)points[i].Y, (int)points[i + 1].X, (int)points[i + 1].Y);
+                WineDrawLine(p, points[i].X, points[i].Y, points[i + 1].X, points[i + 1].Y);
             }
         }
         #endregion

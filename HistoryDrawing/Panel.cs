@@ -10,7 +10,7 @@ namespace HistoryDrawing
     #region doc
     /// <summary>
     /// A <see cref="Panel"/> is purly used as a so called container, that can hold nested <see cref="Panel"/>s,
-    /// which themselfs can have <see cref="ItemDrawing"/>s (like <see cref="Event"/> or <see cref="Span"/>) as childs.
+    /// which themselfs can have <see cref="ItemDrawing"/>s (like <see cref="Event"/> or <see cref="TimeSpan"/>) as childs.
     /// <para />
     /// Since this is an intern mechanism, do not make your derived drawings childs of a <see cref="Panel"/>.
     /// </summary>
@@ -221,46 +221,46 @@ namespace HistoryDrawing
         ///<inherit/>
         public override void drawBackground()
         {
-            Color c1 = PanelColor;
-            Color c2 = c1;
-            // hs and hm are passed with the colours to drawPanel; black-and-white mode sets them
+            Color fillColor = PanelColor;
+            Color borderColor = fillColor;
+            // The fill alphas are passed with the colours to drawPanel; black-and-white mode sets them
             // to zero and widens the border to 2.
-            int hs = 50;
-            int hm = 35;
-            int bw = 1;
-            int ws = 0;
+            int fillAlphaPlain = 50;
+            int fillAlphaBordered = 35;
+            int borderWidthBordered = 1;
+            int borderWidthPlain = 0;
             if (DrawingManager.CurrentRenderMode == DrawingManager.RenderMode.Grayscale)
             {
-                c1 = Color.LightGray;
-                c2 = Color.Gray;
+                fillColor = Color.LightGray;
+                borderColor = Color.Gray;
             }
             if (DrawingManager.CurrentRenderMode == DrawingManager.RenderMode.BlackWhite)
             {
-                c1 = Color.White;
-                c2 = Color.Black;
-                hs = 0;
-                hm = 0;
-                ws = 2;
-                bw = 2;
+                fillColor = Color.White;
+                borderColor = Color.Black;
+                fillAlphaPlain = 0;
+                fillAlphaBordered = 0;
+                borderWidthPlain = 2;
+                borderWidthBordered = 2;
             }
             // The top level background is plain and borderless, since its area is painted earlier.
             if (TopLevelPanel)
             {
                 // draw earlier!
-                c1 = PanelColor;
-                c2 = PanelColor;
-                hs = 0;
-                hm = 0;
-                ws = 0;
-                bw = 0;
+                fillColor = PanelColor;
+                borderColor = PanelColor;
+                fillAlphaPlain = 0;
+                fillAlphaBordered = 0;
+                borderWidthPlain = 0;
+                borderWidthBordered = 0;
             }
 
             if (!SingleChildMode && ShouldDrawBackground)
             {
                 if (Config.Instance.ShowPanelBorders)
-                    didDraw = DrawingManager.drawPanel(this, c1, X, Y, Width, Height, hm, bw, c2, false, false);
+                    didDraw = DrawingManager.drawPanel(this, fillColor, X, Y, Width, Height, fillAlphaBordered, borderWidthBordered, borderColor, false, false);
                 else
-                    didDraw = DrawingManager.drawPanel(this, c1, X, Y, Width, Height, hs, ws, c2, false, false);
+                    didDraw = DrawingManager.drawPanel(this, fillColor, X, Y, Width, Height, fillAlphaPlain, borderWidthPlain, borderColor, false, false);
             }
             if (!ShouldDrawBackground)
             {

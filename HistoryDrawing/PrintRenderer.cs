@@ -142,28 +142,27 @@ namespace HistoryDrawing
                 this.apiFillRectangleNoMiddleCorrection(Brushes.White, -offset, this.PageHeight - this.YMiddle, this.PageWidth + offset + offset, this.YMiddle + offset);
             }
 
-            Color lightgray = Color.LightGray;
             // A join mark goes at each corner of the slice, except at the outer corners of the
             // whole chart (top-left, bottom-left, top-right, bottom-right of the grid), where no
             // other page meets it.
             if (this.CurrentRow != 0 || this.CurrentColumn != 0)
             {
-                this.drawMarker(this.XMiddle - 1, this.YMiddle - 1, lightgray);
+                this.drawMarker(this.XMiddle - 1, this.YMiddle - 1, Color.LightGray);
             }
 
             if (this.CurrentRow != this.Rows - 1 || this.CurrentColumn != 0)
             {
-                this.drawMarker(this.XMiddle - 1, this.YMiddle + this.VisibleHeight + 1, lightgray);
+                this.drawMarker(this.XMiddle - 1, this.YMiddle + this.VisibleHeight + 1, Color.LightGray);
             }
 
             if (this.CurrentRow != 0 || this.CurrentColumn != this.Columns - 1)
             {
-                this.drawMarker(this.XMiddle + this.VisibleWidth + 1, this.YMiddle - 1, lightgray);
+                this.drawMarker(this.XMiddle + this.VisibleWidth + 1, this.YMiddle - 1, Color.LightGray);
             }
 
             if (this.CurrentRow != this.Rows - 1 || this.CurrentColumn != this.Columns - 1)
             {
-                this.drawMarker(this.XMiddle + this.VisibleWidth + 1, this.YMiddle + this.VisibleHeight + 1, lightgray);
+                this.drawMarker(this.XMiddle + this.VisibleWidth + 1, this.YMiddle + this.VisibleHeight + 1, Color.LightGray);
             }
 
             // more pages?
@@ -186,7 +185,7 @@ namespace HistoryDrawing
 
         private void initPrinting(PrintPageEventArgs ev, bool firstPage)
         {
-            RectangleF margin = (RectangleF)ev.MarginBounds;
+            RectangleF margin = ev.MarginBounds;
             RectangleF printing = ev.PageSettings.PrintableArea;
 
             // pixels per line
@@ -347,22 +346,22 @@ namespace HistoryDrawing
                 // overlaps. For example, red at A=128 over white gives (255, 127, 127).
                 if (c.A < 255)
                 {
-                    Color white = Color.White;
+                    Color background = Color.White;
                     //// select one background for our rectangle
                     Rectangle r = new Rectangle(x, y, width, height);
                     foreach (var item in this.rectangleColors)
                     {
                         if (r.IntersectsWith(item.Key))
                         {
-                            white = item.Value;
+                            background = item.Value;
                         }
                     }
 
                     Color newColor = Color.FromArgb(
                                         255,
-                                        ((white.R * (255 - sb.Color.A)) + (sb.Color.R * sb.Color.A)) / 255,
-                                        ((white.G * (255 - sb.Color.A)) + (sb.Color.G * sb.Color.A)) / 255,
-                                        ((white.B * (255 - sb.Color.A)) + (sb.Color.B * sb.Color.A)) / 255);
+                                        ((background.R * (255 - sb.Color.A)) + (sb.Color.R * sb.Color.A)) / 255,
+                                        ((background.G * (255 - sb.Color.A)) + (sb.Color.G * sb.Color.A)) / 255,
+                                        ((background.B * (255 - sb.Color.A)) + (sb.Color.B * sb.Color.A)) / 255);
                     b = new SolidBrush(newColor);
                     //// remember this rectangle and color
                     this.rectangleColors.Add(new KeyValuePair<Rectangle, Color>(r, newColor));

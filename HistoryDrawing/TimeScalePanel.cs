@@ -281,7 +281,7 @@ namespace HistoryDrawing
 
             // The chart height left below this panel. The overlay subtracts it from the visible
             // height to place the lower label band.
-            int heiRest = DrawingManager.HistoryDrawing.Height - Y - Height;
+            int heightBelow = DrawingManager.HistoryDrawing.Height - Y - Height;
             bool alreadyPast = false;
             long lastTimeScaleTime = long.MinValue;
 
@@ -295,9 +295,9 @@ namespace HistoryDrawing
                     // free upper space
                     DrawingManager.drawPanel(this, Color.FromArgb(0, 255, 255, 255), DrawingManager.ImageRenderer.XOffset + X, DrawingManager.ImageRenderer.YOffset - Y, DrawingManager.ImageRenderer.VisibleWidth, DrawingManager.RowHeight + BorderWithBase, 170, 0, null, false, false);
                     // lower background
-                    DrawingManager.drawPanel(this, Color.FromArgb(0, 255, 255, 255), DrawingManager.ImageRenderer.XOffset + X, DrawingManager.ImageRenderer.YOffset - Y + DrawingManager.ImageRenderer.VisibleHeight - heiRest - 2 * DrawingManager.RowHeight - 7, DrawingManager.ImageRenderer.VisibleWidth, 13, 130, 0, null, false, false);
+                    DrawingManager.drawPanel(this, Color.FromArgb(0, 255, 255, 255), DrawingManager.ImageRenderer.XOffset + X, DrawingManager.ImageRenderer.YOffset - Y + DrawingManager.ImageRenderer.VisibleHeight - heightBelow - 2 * DrawingManager.RowHeight - 7, DrawingManager.ImageRenderer.VisibleWidth, 13, 130, 0, null, false, false);
                     // lower foreground
-                    DrawingManager.drawPanel(this, Color.FromArgb(0, 255, 255, 255), DrawingManager.ImageRenderer.XOffset + X, DrawingManager.ImageRenderer.YOffset - Y + DrawingManager.ImageRenderer.VisibleHeight - heiRest - 2 * DrawingManager.RowHeight + 7, DrawingManager.ImageRenderer.VisibleWidth, 2 * DrawingManager.RowHeight - 7, 170, 0, null, false, false);
+                    DrawingManager.drawPanel(this, Color.FromArgb(0, 255, 255, 255), DrawingManager.ImageRenderer.XOffset + X, DrawingManager.ImageRenderer.YOffset - Y + DrawingManager.ImageRenderer.VisibleHeight - heightBelow - 2 * DrawingManager.RowHeight + 7, DrawingManager.ImageRenderer.VisibleWidth, 2 * DrawingManager.RowHeight - 7, 170, 0, null, false, false);
                 }
 
                 time = getFirstStep(time);
@@ -355,9 +355,8 @@ namespace HistoryDrawing
                             }
                             if (drawMobileTimeScale && DrawingManager.ImageRenderer.RenderToScreen)
                             {
-                                int yNew = DrawingManager.ImageRenderer.YOffset;
-                                DrawingManager.drawString(this, toDisplayString(time), Config.Instance.ChartFontCurrent, xpos, yNew, DrawingManager.Alignment.Center, c_text);
-                                DrawingManager.drawString(this, toDisplayString(time), Config.Instance.ChartFontCurrent, xpos, DrawingManager.ImageRenderer.YOffset - Y + DrawingManager.ImageRenderer.VisibleHeight - heiRest - 2 * DrawingManager.RowHeight + BorderWithBase, DrawingManager.Alignment.Center, c_text);
+                                DrawingManager.drawString(this, toDisplayString(time), Config.Instance.ChartFontCurrent, xpos, DrawingManager.ImageRenderer.YOffset, DrawingManager.Alignment.Center, c_text);
+                                DrawingManager.drawString(this, toDisplayString(time), Config.Instance.ChartFontCurrent, xpos, DrawingManager.ImageRenderer.YOffset - Y + DrawingManager.ImageRenderer.VisibleHeight - heightBelow - 2 * DrawingManager.RowHeight + BorderWithBase, DrawingManager.Alignment.Center, c_text);
                             }
                         }
                         else
@@ -394,8 +393,7 @@ namespace HistoryDrawing
                             int color = HEConvert.ConvertHexString(ge.ColorDark);
                             if (color >= 0 && color < 16777216)
                             {
-                                Color C = Color.FromArgb(color / (256 * 256) % 256, color / 256 % 256, color % 256);
-                                c = C;
+                                c = Color.FromArgb(color / (256 * 256) % 256, color / 256 % 256, color % 256);
                             }
                         }
                         if (DrawingManager.CurrentRenderMode == DrawingManager.RenderMode.Grayscale)
@@ -439,7 +437,7 @@ namespace HistoryDrawing
             }
             if (drawMobileTimeScale && DrawingManager.ImageRenderer.RenderToScreen)
             {
-                DrawingManager.drawLine(this, Color.Black, X + BorderWith - 2 * BorderWithBase, DrawingManager.ImageRenderer.YOffset - Y + DrawingManager.ImageRenderer.VisibleHeight - heiRest - 2 * DrawingManager.RowHeight, DrawingManager.Direction.Right, Width - 2 * BorderWith + 4 * BorderWithBase, true, true);   // down
+                DrawingManager.drawLine(this, Color.Black, X + BorderWith - 2 * BorderWithBase, DrawingManager.ImageRenderer.YOffset - Y + DrawingManager.ImageRenderer.VisibleHeight - heightBelow - 2 * DrawingManager.RowHeight, DrawingManager.Direction.Right, Width - 2 * BorderWith + 4 * BorderWithBase, true, true);   // down
             }
 
             return true;
@@ -495,8 +493,7 @@ namespace HistoryDrawing
             if (ScaleMode == TimeDisplayMode.Minutes || ScaleMode == TimeDisplayMode.Days)
             {
                 long step = getOneStepInSeconds();
-                long secondsTemp = time.SecondsInCalenderC;
-                return new BigDateTime(secondsTemp + step, BigDateTime.CalenderType.AfterChrist);
+                return new BigDateTime(time.SecondsInCalenderC + step, BigDateTime.CalenderType.AfterChrist);
             }
             else if (ScaleMode == TimeDisplayMode.Months)
             {
@@ -557,7 +554,7 @@ namespace HistoryDrawing
         /// </summary>
         public bool willDrawMarker(int x, int y, bool drawAlwaysY, bool drawAlwaysX = false)
         {
-            int heiRest = DrawingManager.HistoryDrawing.Height - Y - Height;
+            int heightBelow = DrawingManager.HistoryDrawing.Height - Y - Height;
             int xFrom = (int)(DrawingManager.getXForSecondInCalenderC(DrawingManager.Start.SecondsInCalenderC) + DrawingManager.HistoryDrawing.PointZeroX);
             int xTo = (int)(DrawingManager.getXForSecondInCalenderC(DrawingManager.End.SecondsPeriodEndInCalenderC) + DrawingManager.HistoryDrawing.PointZeroX) + 1;
 
@@ -565,7 +562,7 @@ namespace HistoryDrawing
             if (DrawingManager.ImageRenderer.RenderToScreen)
             {
                 if (y >= 0 && y <= DrawingManager.RowHeight + BorderWithBase + DrawingManager.ImageRenderer.YOffset ||
-                    y >= DrawingManager.ImageRenderer.VisibleHeight - heiRest - 2 * DrawingManager.RowHeight - 7 + DrawingManager.ImageRenderer.YOffset && y <= DrawingManager.ImageRenderer.VisibleHeight - heiRest + DrawingManager.ImageRenderer.YOffset ||
+                    y >= DrawingManager.ImageRenderer.VisibleHeight - heightBelow - 2 * DrawingManager.RowHeight - 7 + DrawingManager.ImageRenderer.YOffset && y <= DrawingManager.ImageRenderer.VisibleHeight - heightBelow + DrawingManager.ImageRenderer.YOffset ||
                     drawAlwaysY)
                 {
                     if (xFrom <= x && x <= xTo)
@@ -578,12 +575,12 @@ namespace HistoryDrawing
 
         public bool DoubleClicked(int x, int y)
         {
-            int heiRest = DrawingManager.HistoryDrawing.Height - Y - Height;
+            int heightBelow = DrawingManager.HistoryDrawing.Height - Y - Height;
 
             if (DrawingManager.ImageRenderer.RenderToScreen &&
                (y >= 0 && y <= DrawingManager.RowHeight + BorderWithBase + DrawingManager.ImageRenderer.YOffset ||
-                y >= DrawingManager.ImageRenderer.VisibleHeight - heiRest - 2 * DrawingManager.RowHeight - 7 + DrawingManager.ImageRenderer.YOffset &&
-                   y <= DrawingManager.ImageRenderer.VisibleHeight - heiRest + DrawingManager.ImageRenderer.YOffset))
+                y >= DrawingManager.ImageRenderer.VisibleHeight - heightBelow - 2 * DrawingManager.RowHeight - 7 + DrawingManager.ImageRenderer.YOffset &&
+                   y <= DrawingManager.ImageRenderer.VisibleHeight - heightBelow + DrawingManager.ImageRenderer.YOffset))
             { 
                    return true;
             }
@@ -600,13 +597,13 @@ namespace HistoryDrawing
                 int y2 = Y + Height - 2 * DrawingManager.RowHeight;
                 int lineTop = Y + BorderWith - BorderWithBase;
                 int lineLength = y1 - lineTop;
-                int heiRest =  DrawingManager.HistoryDrawing.Height - Y - Height;
+                int heightBelow =  DrawingManager.HistoryDrawing.Height - Y - Height;
 
                 SizeF textSize = DrawingManager.measureString(text, Config.Instance.ChartFontCurrent);
                 int stringWidth = (int)textSize.Width;
                 int stringheight = (int)textSize.Height;
                 int yNewUp = DrawingManager.ImageRenderer.YOffset;
-                int yNewLow = DrawingManager.ImageRenderer.YOffset - Y + DrawingManager.ImageRenderer.VisibleHeight - heiRest - 2 * DrawingManager.RowHeight + BorderWithBase;
+                int yNewLow = DrawingManager.ImageRenderer.YOffset - Y + DrawingManager.ImageRenderer.VisibleHeight - heightBelow - 2 * DrawingManager.RowHeight + BorderWithBase;
 
                 long sChartX = X;
                 long eChartX = X + Width;

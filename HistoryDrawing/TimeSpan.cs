@@ -66,17 +66,17 @@ namespace HistoryDrawing
             int r = DrawingManager.RowHeight/2;
 
             int width = 1;
-            Color col = Color.FromArgb(255, 0, 0, 0);
+            Color outlineColor = Color.FromArgb(255, 0, 0, 0);
 
-            // Fill colour of the bar. The outline colour col is dark blue for items with an image
+            // Fill colour of the bar. The outline colour is dark blue for items with an image
             // on screen, or the group colour for global-group items.
-            Color col2 = Color;
+            Color fillColor = Color;
 
-            Color colGlobal = Color.Red;
+            Color groupColor = Color.Red;
             
             if (Item.ImageAvailable && DrawingManager.ImageRenderer.RenderToScreen)
             {
-                col = Color.DarkBlue;
+                outlineColor = Color.DarkBlue;
             }
             if (Item.IsGlobalGroup)
             {
@@ -87,24 +87,23 @@ namespace HistoryDrawing
                     // red.
                     if (color >= 0 && color < 16777216)
                     {
-                        Color c = Color.FromArgb(color / (256 * 256) % 256, color / 256 % 256, color % 256);
-                        colGlobal = c;
+                        groupColor = Color.FromArgb(color / (256 * 256) % 256, color / 256 % 256, color % 256);
                     }
                 }
-                col = colGlobal;
+                outlineColor = groupColor;
             }
 
             if (DrawingManager.CurrentRenderMode == DrawingManager.RenderMode.Grayscale)
             {
-                col = Color.Black;
-                col2 = Color.LightGray;
-                colGlobal = Color.Gray;
+                outlineColor = Color.Black;
+                fillColor = Color.LightGray;
+                groupColor = Color.Gray;
             }
             if (DrawingManager.CurrentRenderMode == DrawingManager.RenderMode.BlackWhite)
             {
-                col = Color.Black;
-                col2 = Color.Black;
-                colGlobal = Color.Black;
+                outlineColor = Color.Black;
+                fillColor = Color.Black;
+                groupColor = Color.Black;
                 width = 0;
                 // In black-and-white mode the bar is drawn thinner, at 3/5 of its height, with no
                 // border width.
@@ -112,8 +111,8 @@ namespace HistoryDrawing
             }
 
             int textMarginToEnd = 3;
-            int stringwidth = (int)(xEnd - xStart) + 1;
-            DrawingManager.drawPanel(this, col2, xStart, Y + r - dist2Time, stringwidth, dist2Time + dist2Time, 255, width, col, startCutted, endCutted);
+            int barWidth = (int)(xEnd - xStart) + 1;
+            DrawingManager.drawPanel(this, fillColor, xStart, Y + r - dist2Time, barWidth, dist2Time + dist2Time, 255, width, outlineColor, startCutted, endCutted);
 
             if (Highlight && DrawingManager.ImageRenderer.RenderToScreen)
             {
@@ -139,11 +138,11 @@ namespace HistoryDrawing
 
             if (Item.IsGlobalGroup)
             {
-                DrawingManager.drawString(this, ChartName, Config.Instance.ChartFontCurrent, xEnd + j, Y - textMarginToEnd, DrawingManager.Alignment.Left, colGlobal);
+                DrawingManager.drawString(this, ChartName, Config.Instance.ChartFontCurrent, xEnd + j, Y - textMarginToEnd, DrawingManager.Alignment.Left, groupColor);
             }
             else
             {
-                DrawingManager.drawString(this, ChartName, Config.Instance.ChartFontCurrent, xEnd + j, Y - textMarginToEnd, DrawingManager.Alignment.Left, col);
+                DrawingManager.drawString(this, ChartName, Config.Instance.ChartFontCurrent, xEnd + j, Y - textMarginToEnd, DrawingManager.Alignment.Left, outlineColor);
             }
 
             drawImage();
