@@ -67,15 +67,15 @@ namespace HistoryExplorerUpdate
         {
             allUpdated.Clear();
 
-            IList<Updater> _allUpdaters = new List<Updater>();
+            IList<Updater> neededUpdaters = new List<Updater>();
             foreach (Updater updater in allUpdaters)
             {
                 if (updater.Needed)
                 {
-                    _allUpdaters.Add(updater);
+                    neededUpdaters.Add(updater);
                 }
             }
-            allUpdaters = _allUpdaters;
+            allUpdaters = neededUpdaters;
 
             foreach (Updater updater in allUpdaters)
             {

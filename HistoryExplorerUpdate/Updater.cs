@@ -41,8 +41,7 @@ namespace HistoryExplorerUpdate
         
         protected virtual WebRequest createWebrequest(String url)
         {
-            WebRequest request = WebRequest.Create(url);
-            return request;
+            return WebRequest.Create(url);
         }
         
         internal virtual Boolean checkForUpdate()
@@ -51,14 +50,14 @@ namespace HistoryExplorerUpdate
             {
                 myThread = Thread.CurrentThread;
                 WebRequest request = createWebrequest(buildUrl());
-                String _newVersion;
+                String versionText;
                 using (WebResponse response = request.GetResponse())
                 using (TextReader reader = new StreamReader(response.GetResponseStream()))
                 {
-                    _newVersion = reader.ReadToEnd();
+                    versionText = reader.ReadToEnd();
                     myThread = null;
                 }
-                newVersion = new Version(_newVersion.Trim());
+                newVersion = new Version(versionText.Trim());
 
                 if (newVersion.CompareTo(Version) > 0)
                 {
