@@ -651,8 +651,7 @@ namespace HistoryUtils {
                         seconds = -1;
                     }
                 }
-                long secs = makeSeconds(this.Calender, year, month, day, hour, minute, seconds, endOfPeriod);
-                return secs;
+                return makeSeconds(this.Calender, year, month, day, hour, minute, seconds, endOfPeriod);
             } catch {
                 return sec;
             }
@@ -742,52 +741,52 @@ namespace HistoryUtils {
             // Days before 1 January of `year`, counted from year 1. It is 365 per earlier year
             // plus the leap days up to and including `year`. Year 5 gives 1825 + 1 - 0 + 0 - 365 =
             // 1461 days.
-            long secYears = year * 365 + year / 4 - year / 100 + year / 400 - 365;
-            long secDays = 0;
+            long daysBeforeYear = year * 365 + year / 4 - year / 100 + year / 400 - 365;
+            long daysInYear = 0;
             int isLeapInt = 0;
             if (isLeap) {
                 // The formula above also counts `year`'s own leap day, which lies after 1 January.
                 // It is removed here.
-                secYears--;
+                daysBeforeYear--;
                 isLeapInt = 1;
             }
             switch (month) {
-                case 1: secDays = 0;
+                case 1: daysInYear = 0;
                     break;
-                case 2: secDays = 31;
+                case 2: daysInYear = 31;
                     break;
-                case 3: secDays = 59 + isLeapInt;
+                case 3: daysInYear = 59 + isLeapInt;
                     break;
-                case 4: secDays = 90 + isLeapInt;
+                case 4: daysInYear = 90 + isLeapInt;
                     break;
-                case 5: secDays = 120 + isLeapInt;
+                case 5: daysInYear = 120 + isLeapInt;
                     break;
-                case 6: secDays = 151 + isLeapInt;
+                case 6: daysInYear = 151 + isLeapInt;
                     break;
-                case 7: secDays = 181 + isLeapInt;
+                case 7: daysInYear = 181 + isLeapInt;
                     break;
-                case 8: secDays = 212 + isLeapInt;
+                case 8: daysInYear = 212 + isLeapInt;
                     break;
-                case 9: secDays = 243 + isLeapInt;
+                case 9: daysInYear = 243 + isLeapInt;
                     break;
-                case 10: secDays = 273 + isLeapInt;
+                case 10: daysInYear = 273 + isLeapInt;
                     break;
-                case 11: secDays = 304 + isLeapInt;
+                case 11: daysInYear = 304 + isLeapInt;
                     break;
-                case 12: secDays = 334 + isLeapInt;
+                case 12: daysInYear = 334 + isLeapInt;
                     break;
             }
-            secDays += day - 1;
-            long secTimes = hour * 3600 + min * 60 + sec;
+            daysInYear += day - 1;
+            long secondsInDay = hour * 3600 + min * 60 + sec;
             if (cal == BigDateTime.CalenderType.BeforeChrist || cal == BigDateTime.CalenderType.BeforeCreation || cal == BigDateTime.CalenderType.BeforeReturnOfChrist) {
                 // Before calendars count backwards, so the day and time are mirrored within the
                 // year. 31.12 23:59:59 of year 1 gives 0 days plus 1 second, making 1 the smallest
                 // value. 1.1 00:00:00 of year 1 gives 365 days exactly.
-                secDays = 364 + isLeapInt - secDays;
-                secTimes = 3600 * 24 - secTimes;
+                daysInYear = 364 + isLeapInt - daysInYear;
+                secondsInDay = 3600 * 24 - secondsInDay;
             }
             // No range check: a year near 2.9e11 already exceeds long in this product.
-            return (secYears + secDays) * 24 * 3600 + secTimes;
+            return (daysBeforeYear + daysInYear) * 24 * 3600 + secondsInDay;
         }
 
         /// <summary>
@@ -909,56 +908,56 @@ namespace HistoryUtils {
                 } else if (this.Calender == CalenderType.BeforeChrist || this.Calender == CalenderType.AfterChrist) {
                     return this;
                 } else if (this.DateIsYearsOnly && this.Calender == CalenderType.AfterCreation && HistoryUtils.Config.Instance.OffsetCreation.DateIsYearsOnly) {
-                    long sec = 0;
-                    long sec2 = 0;
-                    long.TryParse(this.dateAsText, out sec);
-                    long.TryParse(HistoryUtils.Config.Instance.OffsetCreation.dateAsText, out sec2);
+                    long year = 0;
+                    long offsetYear = 0;
+                    long.TryParse(this.dateAsText, out year);
+                    long.TryParse(HistoryUtils.Config.Instance.OffsetCreation.dateAsText, out offsetYear);
                     // A negative result means the date lies before the epoch. Its magnitude
                     // becomes a BeforeChrist year.
-                    sec = sec - sec2 - 1;
-                    if (sec < 0) {
-                        sec = -sec;
-                        return new BigDateTime(sec.ToString(),CalenderType.BeforeChrist, ReliabilityCategory.Unsafe);
+                    year = year - offsetYear - 1;
+                    if (year < 0) {
+                        year = -year;
+                        return new BigDateTime(year.ToString(),CalenderType.BeforeChrist, ReliabilityCategory.Unsafe);
                     } else {
-                        return new BigDateTime(sec.ToString(), CalenderType.AfterChrist, ReliabilityCategory.Unsafe);
+                        return new BigDateTime(year.ToString(), CalenderType.AfterChrist, ReliabilityCategory.Unsafe);
                     }
 
                 } else if (this.DateIsYearsOnly && this.Calender == CalenderType.BeforeCreation && HistoryUtils.Config.Instance.OffsetCreation.DateIsYearsOnly) {
-                    long sec = 0;
-                    long sec2 = 0;
-                    long.TryParse(this.dateAsText, out sec);
-                    long.TryParse(HistoryUtils.Config.Instance.OffsetCreation.dateAsText, out sec2);
-                    sec = -sec - sec2;
-                    if (sec < 0) {
-                        sec = -sec;
-                        return new BigDateTime(sec.ToString(), CalenderType.BeforeChrist, ReliabilityCategory.Unsafe);
+                    long year = 0;
+                    long offsetYear = 0;
+                    long.TryParse(this.dateAsText, out year);
+                    long.TryParse(HistoryUtils.Config.Instance.OffsetCreation.dateAsText, out offsetYear);
+                    year = -year - offsetYear;
+                    if (year < 0) {
+                        year = -year;
+                        return new BigDateTime(year.ToString(), CalenderType.BeforeChrist, ReliabilityCategory.Unsafe);
                     } else {
-                        return new BigDateTime(sec.ToString(), CalenderType.AfterChrist, ReliabilityCategory.Unsafe);
+                        return new BigDateTime(year.ToString(), CalenderType.AfterChrist, ReliabilityCategory.Unsafe);
                     }
                 } else if (this.DateIsYearsOnly && this.Calender == CalenderType.AfterReturnOfChrist && HistoryUtils.Config.Instance.OffsetSecondComing.DateIsYearsOnly) {
-                    long sec = 0;
-                    long sec2 = 0;
-                    long.TryParse(this.dateAsText, out sec);
-                    long.TryParse(HistoryUtils.Config.Instance.OffsetSecondComing.dateAsText, out sec2);
-                    sec = sec + sec2 - 1;
-                    if (sec < 0) {
-                        sec = -sec;
-                        return new BigDateTime(sec.ToString(), CalenderType.BeforeChrist, ReliabilityCategory.Unsafe);
+                    long year = 0;
+                    long offsetYear = 0;
+                    long.TryParse(this.dateAsText, out year);
+                    long.TryParse(HistoryUtils.Config.Instance.OffsetSecondComing.dateAsText, out offsetYear);
+                    year = year + offsetYear - 1;
+                    if (year < 0) {
+                        year = -year;
+                        return new BigDateTime(year.ToString(), CalenderType.BeforeChrist, ReliabilityCategory.Unsafe);
                     } else {
-                        return new BigDateTime(sec.ToString(), CalenderType.AfterChrist, ReliabilityCategory.Unsafe);
+                        return new BigDateTime(year.ToString(), CalenderType.AfterChrist, ReliabilityCategory.Unsafe);
                     }
 
                 } else if (this.DateIsYearsOnly && this.Calender == CalenderType.BeforeReturnOfChrist && HistoryUtils.Config.Instance.OffsetSecondComing.DateIsYearsOnly) {
-                    long sec = 0;
-                    long sec2 = 0;
-                    long.TryParse(this.dateAsText, out sec);
-                    long.TryParse(HistoryUtils.Config.Instance.OffsetSecondComing.dateAsText, out sec2);
-                    sec = -sec + sec2;
-                    if (sec < 0) {
-                        sec = -sec;
-                        return new BigDateTime(sec.ToString(), CalenderType.BeforeChrist, ReliabilityCategory.Unsafe);
+                    long year = 0;
+                    long offsetYear = 0;
+                    long.TryParse(this.dateAsText, out year);
+                    long.TryParse(HistoryUtils.Config.Instance.OffsetSecondComing.dateAsText, out offsetYear);
+                    year = -year + offsetYear;
+                    if (year < 0) {
+                        year = -year;
+                        return new BigDateTime(year.ToString(), CalenderType.BeforeChrist, ReliabilityCategory.Unsafe);
                     } else {
-                        return new BigDateTime(sec.ToString(), CalenderType.AfterChrist, ReliabilityCategory.Unsafe);
+                        return new BigDateTime(year.ToString(), CalenderType.AfterChrist, ReliabilityCategory.Unsafe);
                     }
 
                 } else {

@@ -107,8 +107,8 @@ namespace HistoryUtils
 
         public static String MakeTimeSpanText(BigDateTime start, BigDateTime end, bool includeDiff = false, bool useShortFormat = false, bool returnDiffOnly = false)
         {
-            String ddd1, ddd2, ddd3;
-            return MakeTimeSpanText(start, end, out ddd1, out ddd2, out ddd3, includeDiff, useShortFormat, returnDiffOnly);
+            String startDate, endDate, dateDiff;
+            return MakeTimeSpanText(start, end, out startDate, out endDate, out dateDiff, includeDiff, useShortFormat, returnDiffOnly);
         }
 
         public static String MakeTimeSpanText(BigDateTime start, BigDateTime end, out String startDate, out String endDate, out String dateDiff, bool includeDiff = false, bool useShortFormat = false, bool returnDiffOnly = false)

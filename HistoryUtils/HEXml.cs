@@ -14,17 +14,17 @@ namespace HistoryUtils
                 string date = reader.ReadElementContentAsString();
                 moveToElement(reader, "Calender");
                 string calender = reader.ReadElementContentAsString();
-                BigDateTime.CalenderType CT = BigDateTime.CalenderType.AfterChrist;
-                if (!Enum.TryParse<BigDateTime.CalenderType>(calender, out CT))
+                BigDateTime.CalenderType calenderType = BigDateTime.CalenderType.AfterChrist;
+                if (!Enum.TryParse<BigDateTime.CalenderType>(calender, out calenderType))
                 {
-                    CT = BigDateTime.CalenderType.AfterChrist;
+                    calenderType = BigDateTime.CalenderType.AfterChrist;
                 }
                 moveToElement(reader, "Reliability");
                 string rel = reader.ReadElementContentAsString();
-                BigDateTime.ReliabilityCategory REL = BigDateTime.ReliabilityCategory.Exact;
-                Enum.TryParse<BigDateTime.ReliabilityCategory>(rel, out REL);
+                BigDateTime.ReliabilityCategory reliability = BigDateTime.ReliabilityCategory.Exact;
+                Enum.TryParse<BigDateTime.ReliabilityCategory>(rel, out reliability);
                 moveToNextElement(reader);
-                res = new BigDateTime(date, CT, REL);
+                res = new BigDateTime(date, calenderType, reliability);
             }
             return res;
         }

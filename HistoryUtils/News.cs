@@ -15,22 +15,22 @@ namespace HistoryUtils
         public News(string news)
         {
             char[] del = { '#' };
-            string[] news2 = news.Split(del, 4);
-            if (news2.Length > 0)
+            string[] parts = news.Split(del, 4);
+            if (parts.Length > 0)
             {
-                this.Language = news2[0].ToLower();
+                this.Language = parts[0].ToLower();
             }
-            if (news2.Length > 1)
+            if (parts.Length > 1)
             {
-                this.Date = news2[1];
+                this.Date = parts[1];
             }
-            if (news2.Length > 2)
+            if (parts.Length > 2)
             {
-                this.Header = news2[2];
+                this.Header = parts[2];
             }
-            if (news2.Length > 3)
+            if (parts.Length > 3)
             {
-                this.Body = news2[3];
+                this.Body = parts[3];
             }
         }
 

@@ -58,9 +58,9 @@ namespace HistoryUtils
             try
             {
                 string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                String language_url = Path.Combine(path, "language."+language+".xml");
+                String languageFile = Path.Combine(path, "language."+language+".xml");
 
-                XmlTextReader textReader = new XmlTextReader(new StreamReader(language_url));
+                XmlTextReader textReader = new XmlTextReader(new StreamReader(languageFile));
                 textReader.XmlResolver = null;
                 reader = textReader;
 
@@ -69,11 +69,11 @@ namespace HistoryUtils
 
                 while (reader.Name == "Translation")
                 {
-                    string old_text = reader.GetAttribute("key");
-                    string new_text = reader.ReadElementContentAsString();
-                    if (!translations.ContainsKey(old_text))
+                    string key = reader.GetAttribute("key");
+                    string text = reader.ReadElementContentAsString();
+                    if (!translations.ContainsKey(key))
                     {
-                        translations.Add(old_text, new_text);
+                        translations.Add(key, text);
                     }
                     // Reading the content may already have reached the next element.
                     if (reader.NodeType != XmlNodeType.Element)
@@ -105,7 +105,7 @@ namespace HistoryUtils
         public void save()
         {
             string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            String language_url = Path.Combine(path, "language." + language + ".xml");
+            String languageFile = Path.Combine(path, "language." + language + ".xml");
             XmlWriterSettings settings = new XmlWriterSettings();
             settings.Indent = true;
             settings.NewLineHandling = NewLineHandling.Entitize;
@@ -114,7 +114,7 @@ namespace HistoryUtils
             XmlWriter writer = null;
             try
             {
-                writer = XmlWriter.Create(language_url, settings);
+                writer = XmlWriter.Create(languageFile, settings);
                 writer.WriteStartDocument();
                 writer.WriteStartElement("Translations");
                 foreach (KeyValuePair<string, string> kvp in this.translations)
